@@ -1,0 +1,23 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Data.Converters;
+using Avalonia.Markup.Xaml;
+
+namespace SyviNia.App.Views.Pages;
+
+/// <summary>Estimated taxes: quarterly set-asides, the annual Schedule C worksheet and sales tax collected.</summary>
+public partial class TaxesView : UserControl
+{
+    public TaxesView()
+    {
+        InitializeComponent();
+    }
+
+    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.1.0")]
+    [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
+    public void InitializeComponent(bool loadXaml = true)
+    {
+        if (loadXaml)
+            global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
+    }
+}
