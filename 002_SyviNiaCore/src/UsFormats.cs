@@ -25,15 +25,15 @@ public static class UsFormats
     public const string MonthAbbreviation = "MMM";
     public const string ShortMonthAndYear = "MMM yyyy";
 
-    public static string Medium(DateOnly date) => date.ToString(MediumDate, Culture);
-    public static string Short(DateOnly date) => date.ToString(ShortDate, Culture);
-    public static string DayMonth(DateOnly date) => date.ToString(DayAndMonth, Culture);
-    public static string MonthYear(DateOnly date) => date.ToString(MonthAndYear, Culture);
-    public static string MonthAbbreviated(DateOnly date) => date.ToString(MonthAbbreviation, Culture);
-    public static string ShortMonthYear(DateOnly date) => date.ToString(ShortMonthAndYear, Culture);
+    public static string Medium(this DateOnly date) => date.ToString(MediumDate, Culture);
+    public static string Short(this DateOnly date) => date.ToString(ShortDate, Culture);
+    public static string DayMonth(this DateOnly date) => date.ToString(DayAndMonth, Culture);
+    public static string MonthYear(this DateOnly date) => date.ToString(MonthAndYear, Culture);
+    public static string MonthAbbreviated(this DateOnly date) => date.ToString(MonthAbbreviation, Culture);
+    public static string ShortMonthYear(this DateOnly date) => date.ToString(ShortMonthAndYear, Culture);
     /// <summary>
     /// Year-month-day sorts chronologically as plain text and uses no slashes, which file names
     /// cannot hold.
     /// </summary>
-    public static string ForFileName(DateOnly date) => date.ToString("yyyy-MM-dd", Culture);
+    public static string ForFileName(this DateOnly date) => date.ToString("yyyy-MM-dd", Culture);
 }

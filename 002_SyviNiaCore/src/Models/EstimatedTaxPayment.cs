@@ -21,6 +21,9 @@ public sealed class EstimatedTaxPayment
     public DateOnly? PaidOn { get; set; }
 
     public string? Notes { get; set; }
+
+    /// <summary>A quarter is paid once a payment is recorded for it.</summary>
+    public bool IsPaid => PaidOn is not null;
 }
 
 /// <summary>The four Form 1040-ES estimated-payment quarters an individual taxpayer (a sole proprietor) pays in.</summary>

@@ -2,14 +2,6 @@ using SyviNia.Core.Models;
 
 namespace SyviNia.Core.Reporting;
 
-/// <summary>Money taken in per US state in which your office has economic nexus.</summary>
-public sealed record StateSalesTax(
-    string StateCode,
-    string StateName,
-    decimal TaxableAmount,
-    decimal TaxCharged,
-    int InvoiceCount);
-
 /// <summary>
 /// The year's totals laid out against IRS Schedule C (Form 1040), line by line. A sole proprietor
 /// reports on Schedule C, so this is the figure you hand your accountant at year end. The numbers
