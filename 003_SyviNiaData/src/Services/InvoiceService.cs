@@ -81,7 +81,7 @@ public sealed class InvoiceService : IInvoiceService
             throw new InvalidOperationException($"Invoice {invoice.Id} does not exist.");
         }
 
-        // Payments and tax-rate fields are not copied. An update leaves them as stored.
+        // Payments are not copied. An update leaves them as stored.
         existing.Number = invoice.Number;
         existing.ClientId = invoice.ClientId;
         existing.IssueDate = invoice.IssueDate;
@@ -91,6 +91,9 @@ public sealed class InvoiceService : IInvoiceService
         existing.Tax = invoice.Tax;
         existing.Total = invoice.Total;
         existing.Notes = invoice.Notes;
+        existing.TaxRatePercent = invoice.TaxRatePercent;
+        existing.TaxState = invoice.TaxState;
+        existing.Recurrence = invoice.Recurrence;
 
         SyncLineItems(context, existing, invoice.LineItems);
         await context.SaveChangesAsync(cancellationToken);
@@ -199,7 +202,7 @@ public sealed class InvoiceService : IInvoiceService
     public async Task<Invoice> MarkAsPaidAsync(int id, DateOnly paidOn, CancellationToken cancellationToken = default)
     {
         await using SyviNiaDbContext context = await contextFactory.CreateDbContextAsync(cancellationToken);
-        Invoice? invoice = await context.Invoices.Include(i => i.Client).FirstOrDefaultAsync(i => i.Id == id, cancellationToken);
+        Invoice? invoice = await context.Invoices.Include(i => i.Client).Include(i => i.Payments).FirstOrDefaultAsync(i => i.Id == id, cancellationToken);
         if (invoice is null)
         {
             throw new InvalidOperationException($"Invoice {id} does not exist.");
@@ -211,6 +214,8 @@ public sealed class InvoiceService : IInvoiceService
             return invoice;
         }
 
+        // Read before the status changes, since a paid invoice owes nothing.
+        decimal owed = invoice.Outstanding;
         invoice.Status = InvoiceStatus.Paid;
 
         // The money has to show up on the books somewhere, and invoice payments are income.
@@ -219,13 +224,12 @@ public sealed class InvoiceService : IInvoiceService
             .Select(c => (int?)c.Id)
             .FirstOrDefaultAsync(cancellationToken);
 
-        // Books the full Total regardless of AmountPaid, because no Payments are loaded or
-        // consulted here.
+        // Books only what is still owed, so earlier part payments are not counted twice.
         context.Transactions.Add(new Transaction
         {
             Date = paidOn,
             Description = "Invoice #" + invoice.Number + FormatClientSuffix(invoice.Client),
-            Amount = invoice.Total,
+            Amount = owed,
             Type = EntryType.Income,
             Source = TransactionSource.Invoice,
             CategoryId = salesCategoryId,
@@ -327,12 +331,13 @@ public sealed class InvoiceService : IInvoiceService
 
         foreach (InvoiceLineItem item in source.LineItems)
         {
-            // Amount is left unset because AddAsync recalculates every line amount before saving.
+            // Amount is set here so the subtotal below, which the tax is worked from, counts it.
             copy.LineItems.Add(new InvoiceLineItem
             {
                 Description = item.Description,
                 Quantity = item.Quantity,
                 UnitPrice = item.UnitPrice,
+                Amount = item.CalculateAmount(),
             });
         }
 

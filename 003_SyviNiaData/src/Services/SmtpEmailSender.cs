@@ -1,4 +1,5 @@
 using System.Globalization;
+using SyviNia.Core.Abstractions;
 using SyviNia.Core.Services;
 using MailKit.Net.Smtp;
 using MailKit.Security;
