@@ -24,7 +24,7 @@ namespace CompiledAvaloniaXaml {
                 // A static resource lookup can hand back a binding rather than a finished Color;
                 // assigning that binding with SetValue would not apply the colour, so it has to be
                 // attached with Bind.
-                if (color is IBinding binding)
+                if (color is BindingBase binding)
                 {
                     // Binding keeps the brush colour following the resolved resource for as long
                     // as the binding supplies values.

@@ -103,7 +103,7 @@ public sealed partial class CsvImportViewModel : ViewModelBase
         _fileBytes = buffer.ToArray();
 
         // Only the headers from the preview are used here; the sample rows are not read.
-        var preview = _reader.Preview(Stream(), sampleRowCount: 5);
+        var preview = _reader.Preview(Stream(), sampleRows: 5);
 
         Columns.Clear();
         for (var index = 0; index < preview.Headers.Count; index++)

@@ -51,6 +51,7 @@ public sealed partial class UpdateBannerViewModel : ViewModelBase
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(IsVisible))]
     [NotifyPropertyChangedFor(nameof(AvailableText))]
+    [NotifyPropertyChangedFor(nameof(ReleaseNotes))]
     private UpdateManifest? _available;
 
     [ObservableProperty]
@@ -215,10 +216,10 @@ public sealed partial class UpdateBannerViewModel : ViewModelBase
         // Outcomes other than these two change nothing.
         switch (result.Outcome)
         {
-            case UpdateOutcome.Available:
+            case UpdateOutcome.UpdateAvailable:
                 Available = result.Manifest;
                 break;
-            case UpdateOutcome.Failed:
+            case UpdateOutcome.CheckFailed:
                 _log.Info("UpdateBannerViewModel", result.Message ?? "Update check failed.");
                 break;
         }

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using SyviNia.App.ViewModels.Shared;
 using SyviNia.Core.Models;
 using SyviNia.Core.Services;
 

@@ -31,7 +31,7 @@ public sealed class CategoryListRowViewModel(Category category, int transactionC
     public string ScheduleCLabel => ScheduleCLines.Describe(Model.ScheduleCLine);
 
     /// <summary>False when the category is reported nowhere.</summary>
-    public bool IsOnScheduleC => Model.ScheduleCLine != ScheduleCLine.NotReported;
+    public bool IsOnScheduleC => Model.ScheduleCLine != ScheduleCLine.None;
 
     /// <summary>True when the row's delete button should be offered.</summary>
     public bool CanDelete => !Model.IsSystemDefault;

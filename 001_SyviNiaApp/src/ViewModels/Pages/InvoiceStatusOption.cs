@@ -12,7 +12,7 @@ public sealed record InvoiceStatusOption(string Label, InvoiceDisplayStatus? Sta
         new("All invoices", null),
         new("Drafts", InvoiceDisplayStatus.Draft),
         new("Sent", InvoiceDisplayStatus.Sent),
-        new("Part paid", InvoiceDisplayStatus.PartiallyPaid),
+        new("Part paid", InvoiceDisplayStatus.PartlyPaid),
         new("Overdue", InvoiceDisplayStatus.Overdue),
         new("Paid", InvoiceDisplayStatus.Paid),
     ];

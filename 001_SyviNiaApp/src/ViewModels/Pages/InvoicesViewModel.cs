@@ -57,6 +57,9 @@ public sealed partial class InvoicesViewModel : PageViewModelBase
     public IReadOnlyList<InvoiceStatusOption> StatusOptions => InvoiceStatusOption.All;
 
     public bool HasRows => Rows.Count > 0;
+
+    /// <summary>True while the search text or the status chip narrows the list.</summary>
+    public bool HasActiveFilters => !string.IsNullOrWhiteSpace(SearchText) || StatusFilter.Status is not null;
     /// <summary>
     /// Two different empty states: no invoices at all, or a filter that hides every one. While
     /// loading, both stay false.

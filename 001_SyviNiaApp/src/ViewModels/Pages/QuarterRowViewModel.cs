@@ -4,7 +4,6 @@ using SyviNia.App.Services;
 using SyviNia.Core;
 using SyviNia.Core.Models;
 using SyviNia.Core.Services;
-using SyviNia.Data.Repositories;
 
 namespace SyviNia.App.ViewModels.Pages;
 

@@ -38,9 +38,9 @@ public sealed partial class ReportsViewModel : PageViewModelBase
         _paths = paths;
         _currency = currency;
         _clock = clock;
-        // Assigning the field skips change notifications during construction. Invariant culture
-        // keeps the default text free of culture-specific separators.
-        _taxRateText = DefaultTaxRatePercent.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        // Nothing listens yet during construction. Invariant culture keeps the default text free
+        // of culture-specific separators.
+        TaxRateText = DefaultTaxRatePercent.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
         MonthlyBars = new ObservableCollection<ChartBarViewModel>();
         IncomeRows = new ObservableCollection<CategoryRowViewModel>();

@@ -2,6 +2,7 @@ using System;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Data.Converters;
 using Avalonia.Data.Core;
 using Avalonia.Layout;
@@ -11,13 +12,14 @@ using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
 using Avalonia.Media;
 using CompiledAvaloniaXaml;
 
-namespace SyviNia.App.Views.Pages;
+namespace SyviNia.App.Views;
 
-public partial class InvoicesView : UserControl
+/// <summary>The payment form, built in code; its DataContext is a PaymentEntryViewModel.</summary>
+public partial class PaymentEntryView : UserControl
 {
-    public InvoicesView()
+    public PaymentEntryView()
     {
-        InitializeComponent();
+        Content = InvoicesViewLayout.BuildContent(XamlServices.Root);
     }
 
     private partial class InvoicesViewLayout

@@ -3,15 +3,23 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using Avalonia.Media;
+using SyviNia.App.Controls;
 using SyviNia.App.ViewModels;
 
-namespace SyviNia.App.Views.Pages;
+namespace SyviNia.App.Views;
 
-public partial class InvoicesView : UserControl
+/// <summary>The invoice editor form, built in code; its DataContext is an InvoiceEditorViewModel.</summary>
+public partial class InvoiceEditorView : UserControl
 {
+    public InvoiceEditorView()
+    {
+        Content = InvoicesViewLayout.BuildView(XamlServices.Root);
+    }
+
     private partial class InvoicesViewLayout
     {
         /// <summary>
@@ -26,7 +34,7 @@ public partial class InvoicesView : UserControl
 
             var title = new TextBlock();
             title.Classes.Add("cardLabel");
-            title.Bind(TextBlock.TextProperty, new Binding("FormTitle"));
+            title.Bind(TextBlock.TextProperty, new Binding("HeaderText"));
             root.Children.Add(title);
 
             // Number, dates and recurrence
@@ -63,7 +71,7 @@ public partial class InvoicesView : UserControl
             issuedLabel.Classes.Add("fieldLabel");
             issuedPanel.Children.Add(issuedLabel);
             var issuedPicker = new CalendarDatePicker();
-            issuedPicker.Bind(CalendarDatePicker.SelectedDateProperty, new Binding("IssueDate"));
+            issuedPicker.Bind(CalendarDatePicker.SelectedDateProperty, new Binding("SelectedIssueDate"));
             issuedPanel.Children.Add(issuedPicker);
             detailsGrid.Children.Add(issuedPanel);
 
@@ -73,7 +81,7 @@ public partial class InvoicesView : UserControl
             dueLabel.Classes.Add("fieldLabel");
             duePanel.Children.Add(dueLabel);
             var duePicker = new CalendarDatePicker();
-            duePicker.Bind(CalendarDatePicker.SelectedDateProperty, new Binding("DueDate"));
+            duePicker.Bind(CalendarDatePicker.SelectedDateProperty, new Binding("SelectedDueDate"));
             duePanel.Children.Add(duePicker);
             detailsGrid.Children.Add(duePanel);
 
@@ -84,7 +92,7 @@ public partial class InvoicesView : UserControl
             repeatsPanel.Children.Add(repeatsLabel);
             var repeatsCombo = new ComboBox();
             repeatsCombo.Bind(ItemsControl.ItemsSourceProperty, new Binding("RecurrenceOptions"));
-            repeatsCombo.Bind(ComboBox.SelectedItemProperty, new Binding("SelectedRecurrence"));
+            repeatsCombo.Bind(ComboBox.SelectedItemProperty, new Binding("Recurrence"));
             repeatsCombo.DisplayMemberBinding = new Binding("Label");
             repeatsPanel.Children.Add(repeatsCombo);
             detailsGrid.Children.Add(repeatsPanel);
@@ -98,11 +106,11 @@ public partial class InvoicesView : UserControl
             // Taking the brush from the resource observable keeps the colour in step if the
             // DangerBrush resource changes, for example on a theme switch.
             dateError.Bind(TextBlock.ForegroundProperty, dateError.GetResourceObservable("DangerBrush"));
-            dateError.Bind(TextBlock.TextProperty, new Binding("DateError"));
+            dateError.Bind(TextBlock.TextProperty, new Binding("DueDateWarning"));
             // The visibility binding hides the block whenever DateError is null or empty, so a
             // form without an error reserves no space for it.
             dateError.Bind(Visual.IsVisibleProperty,
-                new Binding("DateError") { Converter = StringConverters.IsNotNullOrEmpty });
+                new Binding("DueDateWarning") { Converter = StringConverters.IsNotNullOrEmpty });
             datePanel.Children.Add(dateError);
             detailsGrid.Children.Add(datePanel);
 
@@ -151,7 +159,7 @@ public partial class InvoicesView : UserControl
             emailBox.PlaceholderText = "Optional";
             // The email box is enabled only while IsAddingNewClient is true, so an email can only
             // be typed together with a new client name.
-            emailBox.Bind(InputElement.IsEnabledProperty, new Binding("IsAddingNewClient"));
+            emailBox.Bind(InputElement.IsEnabledProperty, new Binding("IsCreatingClient"));
             emailPanel.Children.Add(emailBox);
             clientGrid.Children.Add(emailPanel);
 
@@ -259,7 +267,7 @@ public partial class InvoicesView : UserControl
             subtotalGrid.Children.Add(subtotalLabel);
             var subtotalValue = new TextBlock();
             Grid.SetColumn(subtotalValue, 1);
-            subtotalValue.Bind(TextBlock.TextProperty, new Binding("SubtotalText"));
+            subtotalValue.Bind(TextBlock.TextProperty, new Binding("SubtotalDisplay"));
             subtotalValue.FontWeight = FontWeight.Medium;
             subtotalGrid.Children.Add(subtotalValue);
 
@@ -300,24 +308,24 @@ public partial class InvoicesView : UserControl
             taxAmountGrid.Children.Add(taxAmountLabel);
             var taxAmountValue = new TextBlock();
             Grid.SetColumn(taxAmountValue, 1);
-            taxAmountValue.Bind(TextBlock.TextProperty, new Binding("TaxAmountText"));
+            taxAmountValue.Bind(TextBlock.TextProperty, new Binding("TaxDisplay"));
             taxAmountValue.VerticalAlignment = VerticalAlignment.Center;
             taxAmountValue.FontWeight = FontWeight.Medium;
             taxAmountGrid.Children.Add(taxAmountValue);
 
             var taxHint = new TextBlock { Margin = new Thickness(0.0), TextWrapping = TextWrapping.Wrap };
             taxHint.Classes.Add("fieldHint");
-            taxHint.Bind(TextBlock.TextProperty, new Binding("TaxHint"));
+            taxHint.Bind(TextBlock.TextProperty, new Binding("TaxRateSource"));
             totalsPanel.Children.Add(taxHint);
 
             var errorText = new TextBlock { Margin = new Thickness(0.0), TextWrapping = TextWrapping.Wrap };
             errorText.Classes.Add("fieldHint");
             errorText.Bind(TextBlock.ForegroundProperty, errorText.GetResourceObservable("DangerBrush"));
-            errorText.Bind(TextBlock.TextProperty, new Binding("ErrorMessage"));
+            errorText.Bind(TextBlock.TextProperty, new Binding("TaxRateWarning"));
             // As with DateError, the visibility binding hides this block whenever ErrorMessage is
             // null or empty.
             errorText.Bind(Visual.IsVisibleProperty,
-                new Binding("ErrorMessage") { Converter = StringConverters.IsNotNullOrEmpty });
+                new Binding("TaxRateWarning") { Converter = StringConverters.IsNotNullOrEmpty });
             totalsPanel.Children.Add(errorText);
 
             // A 1 px Border with no child draws as a horizontal rule across the full width of the
@@ -340,7 +348,7 @@ public partial class InvoicesView : UserControl
             totalGrid.Children.Add(totalLabel);
             var totalValue = new TextBlock();
             Grid.SetColumn(totalValue, 1);
-            totalValue.Bind(TextBlock.TextProperty, new Binding("TotalText"));
+            totalValue.Bind(TextBlock.TextProperty, new Binding("TotalDisplay"));
             // The font size and colour come from resources, so the total follows any change to
             // FontSizeLg or TextPrimaryBrush.
             totalValue.Bind(TextBlock.FontSizeProperty, totalValue.GetResourceObservable("FontSizeLg"));
@@ -367,6 +375,69 @@ public partial class InvoicesView : UserControl
             actionsPanel.Children.Add(cancelButton);
 
             return root;
+        }
+
+        private static object BuildLineItemTemplate(IServiceProvider serviceProvider)
+        {
+            // Odd columns are fixed 12-pixel gaps, so controls go only in even columns 0 to 8, and
+            // the description takes whatever width is left.
+            var row = new Grid
+            {
+                ColumnDefinitions = new ColumnDefinitions("*,12,80,12,120,12,120,12,36"),
+                Margin = new Thickness(0, 0, 0, 8)
+            };
+
+            var descriptionBox = new TextBox();
+            row.Children.Add(descriptionBox);
+            Grid.SetColumn(descriptionBox, 0);
+            descriptionBox.Bind(TextBox.TextProperty, new Binding("Description"));
+            descriptionBox.PlaceholderText = "Design work";
+
+            var quantityBox = new TextBox();
+            row.Children.Add(quantityBox);
+            Grid.SetColumn(quantityBox, 2);
+            quantityBox.Bind(TextBox.TextProperty, new Binding("QuantityText"));
+
+            var unitPriceBox = new TextBox();
+            row.Children.Add(unitPriceBox);
+            Grid.SetColumn(unitPriceBox, 4);
+            unitPriceBox.Bind(TextBox.TextProperty, new Binding("UnitPriceText"));
+            unitPriceBox.PlaceholderText = "0.00";
+
+            var amountText = new TextBlock();
+            row.Children.Add(amountText);
+            Grid.SetColumn(amountText, 6);
+            amountText.Bind(TextBlock.TextProperty, new Binding("AmountDisplay"));
+            amountText.TextAlignment = TextAlignment.Right;
+            amountText.FontWeight = FontWeight.SemiBold;
+            amountText.VerticalAlignment = VerticalAlignment.Center;
+
+            var removeButton = new Button();
+            row.Children.Add(removeButton);
+            Grid.SetColumn(removeButton, 8);
+            removeButton.Classes.Add("iconAction");
+            removeButton.Classes.Add("danger");
+            ToolTip.SetTip(removeButton, "Remove line");
+            // The row's own DataContext is the line item, so the remove command is looked up on
+            // the DataContext of the nearest ItemsControl ancestor, the editor that holds the
+            // lines.
+            removeButton.Bind(Button.CommandProperty, new Binding("DataContext.RemoveLineItemCommand")
+            {
+                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
+                {
+                    AncestorType = typeof(ItemsControl)
+                }
+            });
+            // A path-less binding passes the row's own DataContext, the line item, as the
+            // parameter, so the command knows which line to remove.
+            removeButton.Bind(Button.CommandParameterProperty, new Binding());
+            removeButton.Content = new LucideIcon
+            {
+                IconKey = "IconCloseGeometry",
+                Size = 16.0
+            };
+
+            return row;
         }
     }
 }
