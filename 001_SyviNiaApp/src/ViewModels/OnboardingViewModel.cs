@@ -43,7 +43,7 @@ public sealed partial class OnboardingViewModel : ViewModelBase
     [ObservableProperty, NotifyPropertyChangedFor(nameof(TaxIdLabel)), NotifyPropertyChangedFor(nameof(TaxIdPlaceholder)), NotifyPropertyChangedFor(nameof(TaxIdWarning))]
     private TaxIdKindOption _taxIdKind;
 
-    [ObservableProperty]
+    [ObservableProperty, NotifyPropertyChangedFor(nameof(TaxIdWarning))]
     private string _taxId;
 
     [ObservableProperty]

@@ -69,6 +69,7 @@ public sealed partial class SettingsViewModel : PageViewModelBase
     private TaxIdKindOption _taxIdKind = TaxIdKindOption.All[0];
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(TaxIdWarning))]
     private string _taxId = string.Empty;
 
     [ObservableProperty]
