@@ -88,6 +88,7 @@ public sealed partial class InvoiceEditorViewModel : ViewModelBase
     public partial string Number { get; set; } = string.Empty;
 
     [ObservableProperty, NotifyPropertyChangedFor(nameof(SelectedIssueDate))]
+    [NotifyPropertyChangedFor(nameof(DueDateWarning))]
     public partial DateOnly IssueDate { get; set; }
 
     [ObservableProperty, NotifyPropertyChangedFor(nameof(SelectedDueDate))]
