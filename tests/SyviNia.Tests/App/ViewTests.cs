@@ -55,6 +55,22 @@ public sealed class ViewTests
         Assert.Empty(HeadlessApp.BindingErrors);
     }
 
+    [AvaloniaFact]
+    public async Task The_category_picker_keeps_its_choice_when_the_transactions_reload()
+    {
+        await using var books = await Books.OpenAsync(ServiceRegistration.BuildServiceProvider);
+        var page = books.Get<SyviNia.App.ViewModels.Pages.TransactionsViewModel>();
+        var window = new Window { Content = new SyviNia.App.Views.Pages.TransactionsView { DataContext = page } };
+        window.Show();
+        await page.LoadAsync();
+        await page.LoadAsync();
+        window.UpdateLayout();
+
+        var picker = Avalonia.VisualTree.VisualExtensions.GetVisualDescendants(window).OfType<ComboBox>().Single(combo => combo.ItemsSource == page.CategoryOptions);
+        Assert.Equal(SyviNia.App.ViewModels.Pages.CategoryOption.Any, picker.SelectedItem);
+        window.Close();
+    }
+
     [Fact]
     public void The_self_test_checks_the_database_and_exits_zero()
     {

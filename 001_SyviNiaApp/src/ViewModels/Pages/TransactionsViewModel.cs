@@ -356,7 +356,15 @@ public sealed partial class TransactionsViewModel(
 
     partial void OnSelectedTypeChanged(TypeOption value) => ApplyFilter();
 
-    partial void OnSelectedCategoryChanged(CategoryOption value) => ApplyFilter();
+    partial void OnSelectedCategoryChanged(CategoryOption? value)
+    {
+        // The picker clears its choice while the options are refilled; RefreshCategoryOptionsAsync
+        // puts one back, and that one filters.
+        if (value is not null)
+        {
+            ApplyFilter();
+        }
+    }
 
     partial void OnSortChanged(SortOption value) => ApplyFilter();
 
