@@ -91,8 +91,9 @@ public sealed partial class MainWindowViewModel : ViewModelBase
 
         ShowShellFor(company);
 
-        // Check for an available update.
-        await UpdateBanner.InitializeAsync(cancellationToken);
+        // Check for an available update. Not awaited: App blocks the UI thread on this method
+        // while it builds the window, so waiting here on the feed's answer would hang the start.
+        _ = UpdateBanner.InitializeAsync(cancellationToken);
     }
 
     private void ShowShellFor(Company company)

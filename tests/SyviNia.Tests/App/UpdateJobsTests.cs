@@ -1,7 +1,10 @@
 using SyviNia.App.Composition;
 using SyviNia.App.ViewModels;
 using SyviNia.App.ViewModels.Pages;
+using Avalonia.Headless.XUnit;
 using SyviNia.Core.Abstractions;
+using SyviNia.Core.Models;
+using SyviNia.Core.Services;
 using SyviNia.Data.Infrastructure;
 using SyviNia.Tests.Updates;
 using SyviNia.Updates;
@@ -85,6 +88,21 @@ public sealed class UpdateJobsTests
             await banner.InitializeAsync();
             Assert.False(banner.IsVisible);
             Assert.Contains("[Info] UpdateBannerViewModel: Could not reach the update service.", LogText(books));
+            return true;
+        });
+    }
+
+    [AvaloniaFact]
+    public async Task A_start_with_a_check_due_does_not_wait_on_the_feed()
+    {
+        await WithFeedAsync("http://127.0.0.1:9", async () =>
+        {
+            await using var books = await Books.OpenAsync(ServiceRegistration.BuildServiceProvider);
+            await books.Get<ICompanyService>().SaveAsync(new Company { LegalName = "Birch Studio LLC", DisplayName = "Birch Studio" });
+            await books.Get<IAppSettingsService>().SetBoolAsync("updates.allowed", true);
+
+            // App blocks the UI thread on this while it builds the window.
+            Assert.True(books.Get<MainWindowViewModel>().InitializeAsync().Wait(TimeSpan.FromSeconds(10)));
             return true;
         });
     }
