@@ -86,15 +86,20 @@ internal abstract class Wrapper : Element
 
 internal class PaddingElement(float left, float top, float right, float bottom) : Wrapper
 {
-    public override float Height(Context c, float width, TextStyle style) => top + bottom + Inner.Height(c, width - left - right, style);
+    protected float Left { get; } = left;
+    protected float Top { get; } = top;
+    protected float Right { get; } = right;
+    protected float Bottom { get; } = bottom;
+
+    public override float Height(Context c, float width, TextStyle style) => Top + Bottom + Inner.Height(c, width - Left - Right, style);
 
     public override float NaturalWidth(Context c, float width, TextStyle style) =>
-        Math.Min(width, Inner.NaturalWidth(c, width - left - right, style) + left + right);
+        Math.Min(width, Inner.NaturalWidth(c, width - Left - Right, style) + Left + Right);
 
     public override void Draw(Context c, float x, float y, float width, float height, TextStyle style)
     {
         DrawFrame(c, x, y, width, height);
-        Inner.Draw(c, x + left, y + top, width - left - right, height - top - bottom, style);
+        Inner.Draw(c, x + Left, y + Top, width - Left - Right, height - Top - Bottom, style);
     }
 
     protected virtual void DrawFrame(Context c, float x, float y, float width, float height)
@@ -109,8 +114,8 @@ internal class PaddingElement(float left, float top, float right, float bottom) 
         }
 
         // Padding alone does not hold its content together, so a column inside it can still break.
-        return Inner.Blocks(c, width - left - right, style).Select(block => block.Shift(left))
-            .Prepend(Block.Gap(top)).Append(Block.Gap(bottom));
+        return Inner.Blocks(c, width - Left - Right, style).Select(block => block.Shift(Left))
+            .Prepend(Block.Gap(Top)).Append(Block.Gap(Bottom));
     }
 }
 
@@ -121,10 +126,10 @@ internal sealed class BorderElement(float left, float top, float right, float bo
     protected override void DrawFrame(Context c, float x, float y, float width, float height)
     {
         var brush = new XSolidBrush(Context.Color(Color));
-        if (top > 0) c.Graphics.DrawRectangle(brush, x, y, width, top);
-        if (bottom > 0) c.Graphics.DrawRectangle(brush, x, y + height - bottom, width, bottom);
-        if (left > 0) c.Graphics.DrawRectangle(brush, x, y, left, height);
-        if (right > 0) c.Graphics.DrawRectangle(brush, x + width - right, y, right, height);
+        if (Top > 0) c.Graphics.DrawRectangle(brush, x, y, width, Top);
+        if (Bottom > 0) c.Graphics.DrawRectangle(brush, x, y + height - Bottom, width, Bottom);
+        if (Left > 0) c.Graphics.DrawRectangle(brush, x, y, Left, height);
+        if (Right > 0) c.Graphics.DrawRectangle(brush, x + width - Right, y, Right, height);
     }
 }
 

@@ -356,7 +356,7 @@ public sealed partial class TransactionsViewModel(
 
     partial void OnSelectedTypeChanged(TypeOption value) => ApplyFilter();
 
-    partial void OnSelectedCategoryChanged(CategoryOption? value)
+    partial void OnSelectedCategoryChanged(CategoryOption value)
     {
         // The picker clears its choice while the options are refilled; RefreshCategoryOptionsAsync
         // puts one back, and that one filters.
