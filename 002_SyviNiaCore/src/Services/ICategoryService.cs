@@ -13,7 +13,7 @@ public interface ICategoryService
     /// Returns only categories whose type equals the given entry type.
     /// </summary>
     Task<IReadOnlyList<Category>> GetByTypeAsync(EntryType type, CancellationToken cancellationToken = default);
-    Task<Category> GetAsync(int id, CancellationToken cancellationToken = default);
+    Task<Category?> GetAsync(int id, CancellationToken cancellationToken = default);
     Task<Category> AddAsync(Category category, CancellationToken cancellationToken = default);
     Task<Category> UpdateAsync(Category category, CancellationToken cancellationToken = default);
     Task DeleteAsync(int id, CancellationToken cancellationToken = default);

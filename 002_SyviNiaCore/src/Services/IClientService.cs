@@ -8,7 +8,7 @@ namespace SyviNia.Core.Services;
 public interface IClientService
 {
     Task<IReadOnlyList<Client>> GetAllAsync(CancellationToken cancellationToken = default);
-    Task<Client> GetAsync(int id, CancellationToken cancellationToken = default);
+    Task<Client?> GetAsync(int id, CancellationToken cancellationToken = default);
     Task<Client> AddAsync(Client client, CancellationToken cancellationToken = default);
     Task<Client> UpdateAsync(Client client, CancellationToken cancellationToken = default);
     /// <summary>

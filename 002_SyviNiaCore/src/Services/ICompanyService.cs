@@ -7,7 +7,7 @@ namespace SyviNia.Core.Services;
 /// </summary>
 public interface ICompanyService
 {
-    Task<Company> GetAsync(CancellationToken cancellationToken = default);
+    Task<Company?> GetAsync(CancellationToken cancellationToken = default);
     /// <summary>
     /// True while the profile still has to be filled in before normal use.
     /// </summary>

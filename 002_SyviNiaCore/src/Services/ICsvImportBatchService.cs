@@ -8,7 +8,7 @@ namespace SyviNia.Core.Services;
 public interface ICsvImportBatchService
 {
     Task<IReadOnlyList<CsvImportBatch>> GetAllAsync(CancellationToken cancellationToken = default);
-    Task<CsvImportBatch> GetAsync(int id, CancellationToken cancellationToken = default);
+    Task<CsvImportBatch?> GetAsync(int id, CancellationToken cancellationToken = default);
     Task<CsvImportBatch> AddAsync(CsvImportBatch batch, CancellationToken cancellationToken = default);
     /// <summary>
     /// Removes the import record with the given id.

@@ -8,7 +8,7 @@ namespace SyviNia.Core.Services;
 public interface IInvoiceService
 {
     Task<IReadOnlyList<Invoice>> GetAllAsync(CancellationToken cancellationToken = default);
-    Task<Invoice> GetAsync(int id, CancellationToken cancellationToken = default);
+    Task<Invoice?> GetAsync(int id, CancellationToken cancellationToken = default);
     Task<Invoice> AddAsync(Invoice invoice, CancellationToken cancellationToken = default);
     Task<Invoice> UpdateAsync(Invoice invoice, CancellationToken cancellationToken = default);
     Task DeleteAsync(int id, CancellationToken cancellationToken = default);

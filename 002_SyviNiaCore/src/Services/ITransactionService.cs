@@ -9,7 +9,7 @@ public interface ITransactionService
     /// Returns transactions dated between the two given dates.
     /// </summary>
     Task<IReadOnlyList<Transaction>> GetInRangeAsync(DateOnly from, DateOnly to, CancellationToken cancellationToken = default);
-    Task<Transaction> GetAsync(int id, CancellationToken cancellationToken = default);
+    Task<Transaction?> GetAsync(int id, CancellationToken cancellationToken = default);
     Task<Transaction> AddAsync(Transaction transaction, CancellationToken cancellationToken = default);
     Task<Transaction> UpdateAsync(Transaction transaction, CancellationToken cancellationToken = default);
     Task DeleteAsync(int id, CancellationToken cancellationToken = default);

@@ -34,7 +34,7 @@ public sealed class SetupJobsTests
         await onboarding.SaveCommand.ExecuteAsync(null);
         Assert.False(main.IsOnboarding);
         Assert.Equal("SyviNia — Birch Studio LLC", main.WindowTitle);
-        Assert.Equal("12-3456789", (await books.Get<ICompanyService>().GetAsync()).TaxId);
+        Assert.Equal("12-3456789", (await books.Get<ICompanyService>().GetAsync())!.TaxId);
 
         using var nextStart = ServiceRegistration.BuildServiceProvider();
         var again = (MainWindowViewModel)nextStart.GetService(typeof(MainWindowViewModel))!;

@@ -56,14 +56,14 @@ public sealed class ServiceTests
     {
         await using var books = await Books.OpenAsync();
         var invoices = books.Get<IInvoiceService>();
-        var invoice = await invoices.GetAsync((await AddInvoiceAsync(books)).Id);
+        var invoice = (await invoices.GetAsync((await AddInvoiceAsync(books)).Id))!;
         invoice.TaxRatePercent = 7.25m;
         invoice.TaxState = "CA";
         invoice.Recurrence = InvoiceRecurrence.Monthly;
 
         await invoices.UpdateAsync(invoice);
 
-        var stored = await invoices.GetAsync(invoice.Id);
+        var stored = (await invoices.GetAsync(invoice.Id))!;
         Assert.Equal((7.25m, "CA", InvoiceRecurrence.Monthly), (stored.TaxRatePercent, stored.TaxState, stored.Recurrence));
     }
 
