@@ -1,4 +1,10 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Data;
 using Avalonia.Data.Core;
+using Avalonia.Markup.Xaml;
+using Avalonia.Markup.Xaml.MarkupExtensions;
+using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
 using SyviNia.App.ViewModels;
 
 namespace CompiledAvaloniaXaml;
@@ -6,6 +12,18 @@ namespace CompiledAvaloniaXaml;
 /// <summary>The PaymentEntryViewModel members the code-built payment form binds, as compiled-binding property infos.</summary>
 internal static class XamlIlHelpers
 {
+    /// <summary>
+    /// A command of the view model behind the nearest ItemsControl, for a button in one of its
+    /// rows. Compiled, so a row leaving the list does not log a binding error as a reflection
+    /// binding does.
+    /// </summary>
+    public static CompiledBindingExtension ListCommand<TViewModel>(string name, Func<TViewModel, object> get) =>
+        new(new CompiledBindingPathBuilder()
+            .Ancestor(typeof(ItemsControl), 0)
+            .Property(StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
+            .Property(new ClrPropertyInfo(name, target => get((TViewModel)target), null, typeof(object)), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+            .Build());
+
     private static IPropertyInfo ReadOnly<T>(string name, Func<PaymentEntryViewModel, T> get) =>
         new ClrPropertyInfo(name, target => get((PaymentEntryViewModel)target), null, typeof(T));
 

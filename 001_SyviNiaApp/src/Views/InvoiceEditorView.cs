@@ -7,6 +7,7 @@ using Avalonia.Input;
 using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using Avalonia.Media;
+using CompiledAvaloniaXaml;
 using SyviNia.App.Controls;
 using SyviNia.App.ViewModels;
 
@@ -421,13 +422,7 @@ public partial class InvoiceEditorView : UserControl
             // The row's own DataContext is the line item, so the remove command is looked up on
             // the DataContext of the nearest ItemsControl ancestor, the editor that holds the
             // lines.
-            removeButton.Bind(Button.CommandProperty, new Binding("DataContext.RemoveLineItemCommand")
-            {
-                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
-                {
-                    AncestorType = typeof(ItemsControl)
-                }
-            });
+            removeButton.Bind(Button.CommandProperty, XamlIlHelpers.ListCommand<InvoiceEditorViewModel>("RemoveLineItemCommand", editor => editor.RemoveLineItemCommand));
             // A path-less binding passes the row's own DataContext, the line item, as the
             // parameter, so the command knows which line to remove.
             removeButton.Bind(Button.CommandParameterProperty, new Binding());

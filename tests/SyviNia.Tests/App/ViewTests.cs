@@ -56,18 +56,22 @@ public sealed class ViewTests
     }
 
     [AvaloniaFact]
-    public async Task The_category_picker_keeps_its_choice_when_the_transactions_reload()
+    public async Task The_transactions_page_reloads_keeping_its_category_choice_and_logging_no_binding_errors()
     {
         await using var books = await Books.OpenAsync(ServiceRegistration.BuildServiceProvider);
+        await books.Get<ITransactionService>().AddAsync(new Transaction { Description = "Hosting", Amount = 20m, Type = EntryType.Expense });
         var page = books.Get<SyviNia.App.ViewModels.Pages.TransactionsViewModel>();
         var window = new Window { Content = new SyviNia.App.Views.Pages.TransactionsView { DataContext = page } };
         window.Show();
         await page.LoadAsync();
+        window.UpdateLayout();
+        HeadlessApp.BindingErrors.Clear();
         await page.LoadAsync();
         window.UpdateLayout();
 
         var picker = Avalonia.VisualTree.VisualExtensions.GetVisualDescendants(window).OfType<ComboBox>().Single(combo => combo.ItemsSource == page.CategoryOptions);
         Assert.Equal(SyviNia.App.ViewModels.Pages.CategoryOption.Any, picker.SelectedItem);
+        Assert.Empty(HeadlessApp.BindingErrors);
         window.Close();
     }
 

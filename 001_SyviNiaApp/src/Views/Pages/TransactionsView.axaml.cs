@@ -8,6 +8,7 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
+using CompiledAvaloniaXaml;
 using SyviNia.App.Controls;
 using SyviNia.App.ViewModels;
 using SyviNia.App.ViewModels.Pages;
@@ -157,13 +158,7 @@ public partial class TransactionsView : UserControl
             ToolTip.SetTip(editButton, "Edit");
             // The row's DataContext is the transaction, so the command is taken from the enclosing
             // ItemsControl's DataContext.
-            editButton.Bind(Button.CommandProperty, new Binding("DataContext.EditCommand")
-            {
-                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
-                {
-                    AncestorType = typeof(ItemsControl)
-                }
-            });
+            editButton.Bind(Button.CommandProperty, XamlIlHelpers.ListCommand<TransactionsViewModel>("EditCommand", page => page.EditCommand));
             // An empty binding passes the row's transaction itself as the command parameter.
             editButton.Bind(Button.CommandParameterProperty, new Binding());
             editButton.Content = new LucideIcon
@@ -177,13 +172,7 @@ public partial class TransactionsView : UserControl
             deleteButton.Classes.Add("iconAction");
             deleteButton.Classes.Add("danger");
             ToolTip.SetTip(deleteButton, "Delete");
-            deleteButton.Bind(Button.CommandProperty, new Binding("DataContext.RequestDeleteCommand")
-            {
-                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
-                {
-                    AncestorType = typeof(ItemsControl)
-                }
-            });
+            deleteButton.Bind(Button.CommandProperty, XamlIlHelpers.ListCommand<TransactionsViewModel>("RequestDeleteCommand", page => page.RequestDeleteCommand));
             deleteButton.Bind(Button.CommandParameterProperty, new Binding());
             deleteButton.Content = new LucideIcon
             {
