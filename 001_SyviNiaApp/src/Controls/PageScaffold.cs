@@ -37,6 +37,7 @@ public class PageScaffold : TemplatedControl
     private static Control Build(PageScaffold owner)
     {
         Binding To(AvaloniaProperty property) => new(property.Name) { Source = owner };
+        Binding ShownWhenSet(AvaloniaProperty property) => new(property.Name) { Source = owner, Converter = StringConverters.IsNotNullOrEmpty };
 
         var title = new TextBlock();
         title.Classes.Add("pageTitle");
@@ -44,7 +45,7 @@ public class PageScaffold : TemplatedControl
         var subtitle = new TextBlock();
         subtitle.Classes.Add("pageSubtitle");
         subtitle.Bind(TextBlock.TextProperty, To(SubtitleProperty));
-        subtitle.Bind(IsVisibleProperty, new Binding(SubtitleProperty.Name) { Source = owner, Converter = StringConverters.IsNotNullOrEmpty });
+        subtitle.Bind(IsVisibleProperty, ShownWhenSet(SubtitleProperty));
         var heading = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Children = { title, subtitle } };
 
         var action = new ContentControl { HorizontalAlignment = HorizontalAlignment.Right };
@@ -58,7 +59,7 @@ public class PageScaffold : TemplatedControl
 
         var error = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap, Margin = new Thickness(0, 0, 0, 16) };
         error.Bind(TextBlock.TextProperty, To(ErrorMessageProperty));
-        error.Bind(IsVisibleProperty, new Binding(ErrorMessageProperty.Name) { Source = owner, Converter = StringConverters.IsNotNullOrEmpty });
+        error.Bind(IsVisibleProperty, ShownWhenSet(ErrorMessageProperty));
         error.Bind(TextBlock.ForegroundProperty, error.GetResourceObservable("DangerBrush"));
         DockPanel.SetDock(error, Dock.Top);
 

@@ -13,7 +13,7 @@ public sealed class AppPaths : IAppPaths
 
     public string ExportsDirectory => Path.Combine(DataDirectory, "Exports");
 
-    public string LogsDirectory => Path.Combine(DataDirectory, "Logs");
+    public string LogsDirectory => Path.Combine(DataDirectory, RollingFileLog.FolderName);
 
     public void EnsureCreated()
     {

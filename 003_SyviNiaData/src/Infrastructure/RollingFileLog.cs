@@ -6,6 +6,9 @@ namespace SyviNia.Data.Infrastructure;
 /// <summary>One log file a day in the data folder's Logs; files older than two weeks are pruned.</summary>
 public sealed class RollingFileLog : IAppLog
 {
+    /// <summary>The log folder's name inside the data folder.</summary>
+    public const string FolderName = "Logs";
+
     private const int DaysKept = 14;
 
     private readonly Lock _gate = new();
@@ -14,7 +17,7 @@ public sealed class RollingFileLog : IAppLog
 
     public RollingFileLog(IAppPaths paths)
     {
-        _directory = Path.Combine(paths.DataDirectory, "Logs");
+        _directory = Path.Combine(paths.DataDirectory, FolderName);
     }
 
     public void Write(LogLevel level, string area, string message, Exception? exception = null)

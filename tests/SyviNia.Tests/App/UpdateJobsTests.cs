@@ -35,7 +35,7 @@ public sealed class UpdateJobsTests
         ?? throw new InvalidOperationException("The release-feed stand-in is not running (see .ci/run).");
 
     private static string LogText(Books books) =>
-        string.Concat(Directory.GetFiles(Path.Combine(books.Get<IAppPaths>().DataDirectory, "Logs")).Select(File.ReadAllText));
+        string.Concat(Directory.GetFiles(Path.Combine(books.Get<IAppPaths>().DataDirectory, RollingFileLog.FolderName)).Select(File.ReadAllText));
 
     [Fact]
     public async Task With_no_feed_configured_nothing_asks_and_settings_offer_no_checks()
