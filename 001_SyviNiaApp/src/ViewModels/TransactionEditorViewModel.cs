@@ -16,8 +16,7 @@ public sealed partial class TransactionEditorViewModel : ViewModelBase
     private readonly IReadOnlyList<Category> _categories;
     private readonly Transaction? _editing;
 
-    [ObservableProperty]
-    private DateTime? _filterDate;
+    private DateOnly _date;
 
     [ObservableProperty, NotifyPropertyChangedFor(nameof(IsFormValid))]
     private string _filterDescription;
@@ -36,7 +35,7 @@ public sealed partial class TransactionEditorViewModel : ViewModelBase
     {
         _categories = categories;
         _editing = editing;
-        _filterDate = (editing?.Date ?? today).ToDateTime(TimeOnly.MinValue);
+        _date = editing?.Date ?? today;
         _filterDescription = editing?.Description ?? string.Empty;
         _filterAmountText = editing is null ? string.Empty : editing.Amount.ToString("0.00", UsFormats.Culture);
         _selectedTransactionTypeFilter = editing?.Type ?? EntryType.Expense;
@@ -51,6 +50,13 @@ public sealed partial class TransactionEditorViewModel : ViewModelBase
     public string CurrentViewName => _editing is null ? "New transaction" : "Edit transaction";
 
     public string SaveButtonText => _editing is null ? "Add transaction" : "Save changes";
+
+    /// <summary>A cleared date box keeps the date the form had, as the invoice editor does.</summary>
+    public DateTime? FilterDate
+    {
+        get => _date.ToDateTime(TimeOnly.MinValue);
+        set { if (value is { } date) { SetProperty(ref _date, DateOnly.FromDateTime(date)); } }
+    }
 
     public IReadOnlyList<EntryType> TransactionTypes { get; } = [EntryType.Expense, EntryType.Income];
 
@@ -95,7 +101,7 @@ public sealed partial class TransactionEditorViewModel : ViewModelBase
 
         // An edit changes the loaded transaction, so it keeps its id and source.
         var transaction = _editing ?? new Transaction { Description = string.Empty, Source = TransactionSource.Manual };
-        transaction.Date = FilterDate is { } date ? DateOnly.FromDateTime(date) : transaction.Date;
+        transaction.Date = _date;
         transaction.Description = FilterDescription.Trim();
         transaction.Type = SelectedTransactionTypeFilter;
         transaction.Amount = amount;

@@ -1,5 +1,11 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
 using SyviNia.App.Composition;
+using SyviNia.App.Controls;
 using SyviNia.App.ViewModels.Pages;
+using SyviNia.App.Views.Pages;
 using SyviNia.Core.Abstractions;
 using SyviNia.Core.Models;
 using SyviNia.Core.Services;
@@ -50,13 +56,25 @@ public sealed class ReportJobsTests
         return (books, today);
     }
 
-    [Fact]
+    /// <summary>The page's view in a shown window, so a test reads what the user sees.</summary>
+    private static Window Show(Control view)
+    {
+        var window = new Window { Content = view };
+        window.Show();
+        return window;
+    }
+
+    private static IEnumerable<TextBlock> Texts(Visual visual) => visual.GetVisualDescendants().OfType<TextBlock>();
+
+    [AvaloniaFact]
     public async Task The_dashboard_shows_the_month_what_is_owed_and_the_next_deadline_and_follows_changes()
     {
         var (books, today) = await OpenAsync();
         await using var _ = books;
         var dashboard = books.Get<DashboardViewModel>();
+        var window = Show(new DashboardView { DataContext = dashboard });
         await dashboard.LoadAsync();
+        window.UpdateLayout();
 
         Assert.Equal(("$4,800.00", "$620.00", "$4,180.00"), (dashboard.IncomeDisplay, dashboard.ExpensesDisplay, dashboard.NetDisplay));
         Assert.Equal(("$3,172.50", "$1,050.00", "1 invoice past due", "$1,072.50 due within a week"),
@@ -66,6 +84,14 @@ public sealed class ReportJobsTests
         Assert.StartsWith("1 transaction this year", dashboard.UncategorisedLabel);
         Assert.Equal(15, dashboard.Summary!.NextTaxDeadline.Day);
         Assert.InRange(dashboard.Summary.DaysToTaxDeadline, 0, 122);
+        foreach (var row in dashboard.RecentActivity)
+        {
+            var amount = Texts(window).Single(text => ReferenceEquals(text.DataContext, row) && text.Text == row.Amount);
+            Assert.Equal(window.FindResource(row.IsPositive ? "PositiveBrush" : "NegativeBrush"), amount.Foreground);
+        }
+
+        Assert.Contains(dashboard.RecentActivity, row => row.IsPositive);
+        Assert.Contains(dashboard.RecentActivity, row => !row.IsPositive);
 
         string? opened = null;
         dashboard.NavigationRequested += (_, page) => opened = page;
@@ -75,18 +101,22 @@ public sealed class ReportJobsTests
         await books.Get<ITransactionService>().AddAsync(new Transaction { Date = today, Description = "Laptop", Amount = 1380m, Type = EntryType.Expense });
         await dashboard.LoadAsync();
         Assert.Equal("$2,800.00", dashboard.NetDisplay);
+        window.Close();
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task Reports_total_the_range_estimate_the_tax_and_export_pdfs_and_csv()
     {
         var (books, _) = await OpenAsync();
         await using var __ = books;
         var reports = books.Get<ReportsViewModel>();
+        var window = Show(new ReportsView { DataContext = reports });
         reports.OnNavigatedTo();
         await reports.LoadAsync();
 
         Assert.Equal(6, reports.MonthlyBars.Count);
+        var chart = window.GetVisualDescendants().OfType<BarChart>().Single();
+        Assert.Equal(6, Texts(chart).Count());
         Assert.Equal(("$4,800.00", "$620.00", "$4,180.00", "$1,045.00"),
             (reports.TotalIncomeDisplay, reports.TotalExpensesDisplay, reports.NetProfitDisplay, reports.EstimatedTaxDisplay));
         Assert.Equal(["Rent", "Uncategorised"], reports.ExpenseRows.Select(row => row.Name));
@@ -104,6 +134,13 @@ public sealed class ReportJobsTests
         Assert.Contains("Net movement", FileTests.PdfText(reports.ExportMessage!["Saved to ".Length..]));
         await reports.ExportCsvCommand.ExecuteAsync(null);
         Assert.Contains("Net profit,,4180.00", await File.ReadAllLinesAsync(reports.ExportMessage!["Saved to ".Length..]));
+
+        // A new range redraws the chart the page refills.
+        (reports.SelectedFromDate, reports.SelectedToDate) = (new DateTime(2026, 1, 1), new DateTime(2026, 3, 31));
+        await reports.RefreshCommand.ExecuteAsync(null);
+        window.UpdateLayout();
+        Assert.Equal(["Jan", "Feb", "Mar"], Texts(chart).Select(text => text.Text));
+        window.Close();
     }
 
     [Fact]

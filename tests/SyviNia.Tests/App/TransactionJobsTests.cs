@@ -33,18 +33,26 @@ public sealed class TransactionJobsTests
         }
 
         editor.FilterAmountText = "54.99";
+        editor.FilterDate = null;
         editor.SelectedCategoryFilter = editor.FilterCategories.Single(category => category.Name == "Software and supplies");
         editor.SaveCommand.Execute(null);
         await Eventually.TrueAsync(() => page.Editor is null && page.Rows.Count == 1);
         Assert.Equal(("Software and supplies", "-$54.99", false), (page.Rows[0].CategoryName, page.Rows[0].Amount, page.Rows[0].IsIncome));
+        Assert.Equal(books.Get<IClock>().Today, page.Rows[0].Model.Date);
 
         await page.EditCommand.ExecuteAsync(page.Rows[0]);
         Assert.Equal(("Adobe Creative Cloud", "54.99", EntryType.Expense), (page.Editor!.FilterDescription, page.Editor.FilterAmountText, page.Editor.SelectedTransactionTypeFilter));
         page.Editor.SelectedTransactionTypeFilter = EntryType.Income;
+        page.Editor.FilterDate = new DateTime(2026, 3, 9);
         Assert.Null(page.Editor.SelectedCategoryFilter);
         page.Editor.SaveCommand.Execute(null);
         await Eventually.TrueAsync(() => page.Editor is null && page.Rows.Count == 1 && page.Rows[0].IsIncome);
         Assert.Equal("Uncategorised", page.Rows[0].CategoryName);
+        await page.EditCommand.ExecuteAsync(page.Rows[0]);
+        page.Editor!.FilterDate = null;
+        page.Editor.SaveCommand.Execute(null);
+        await Eventually.TrueAsync(() => page.Editor is null);
+        Assert.Equal(new DateOnly(2026, 3, 9), (await books.Get<ITransactionService>().GetAllAsync()).Single().Date);
 
         page.RequestDeleteCommand.Execute(page.Rows[0]);
         Assert.Equal("Delete \"Adobe Creative Cloud\"? This cannot be undone.", page.DeleteConfirmationText);
