@@ -177,7 +177,7 @@ public static class TextStyleExtensions
     public static TextStyle FontSize(this TextStyle style, float value) => style with { Size = value };
     public static TextStyle FontColor(this TextStyle style, string color) => style with { Color = color };
     public static TextStyle Bold(this TextStyle style) => style with { IsBold = true };
-    // Drawn bold: the stand-in's fonts have no semi-bold face.
+    // Drawn bold: the stand-in tells no semi-bold weight apart.
     public static TextStyle SemiBold(this TextStyle style) => style with { IsBold = true };
     public static TextStyle Italic(this TextStyle style, bool value = true) => style with { IsItalic = value };
 }

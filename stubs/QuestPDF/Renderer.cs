@@ -87,17 +87,20 @@ internal static class Renderer
     }
 }
 
-/// <summary>One sans-serif family: fonts the program registered, else the system's DejaVu, Liberation or Arial.</summary>
+/// <summary>
+/// One sans-serif family: fonts the program registered, else Lato (QuestPDF's own default family,
+/// from Debian's fonts-lato), else the system's DejaVu, Liberation or Arial.
+/// </summary>
 internal sealed class FontResolver : IFontResolver
 {
     public const string Family = "SyviNia Sans";
 
     private static readonly Dictionary<string, string[]> Candidates = new()
     {
-        ["regular"] = ["/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf", "/usr/share/fonts/truetype/liberation/LiberationSans-Regular.ttf", @"C:\Windows\Fonts\arial.ttf"],
-        ["bold"] = ["/usr/share/fonts/truetype/dejavu/DejaVuSans-Bold.ttf", "/usr/share/fonts/truetype/liberation/LiberationSans-Bold.ttf", @"C:\Windows\Fonts\arialbd.ttf"],
-        ["italic"] = ["/usr/share/fonts/truetype/dejavu/DejaVuSans-Oblique.ttf", "/usr/share/fonts/truetype/liberation/LiberationSans-Italic.ttf", @"C:\Windows\Fonts\ariali.ttf"],
-        ["bolditalic"] = ["/usr/share/fonts/truetype/dejavu/DejaVuSans-BoldOblique.ttf", "/usr/share/fonts/truetype/liberation/LiberationSans-BoldItalic.ttf", @"C:\Windows\Fonts\arialbi.ttf"],
+        ["regular"] = ["/usr/share/fonts/truetype/lato/Lato-Regular.ttf", "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf", "/usr/share/fonts/truetype/liberation/LiberationSans-Regular.ttf", @"C:\Windows\Fonts\arial.ttf"],
+        ["bold"] = ["/usr/share/fonts/truetype/lato/Lato-Bold.ttf", "/usr/share/fonts/truetype/dejavu/DejaVuSans-Bold.ttf", "/usr/share/fonts/truetype/liberation/LiberationSans-Bold.ttf", @"C:\Windows\Fonts\arialbd.ttf"],
+        ["italic"] = ["/usr/share/fonts/truetype/lato/Lato-Italic.ttf", "/usr/share/fonts/truetype/dejavu/DejaVuSans-Oblique.ttf", "/usr/share/fonts/truetype/liberation/LiberationSans-Italic.ttf", @"C:\Windows\Fonts\ariali.ttf"],
+        ["bolditalic"] = ["/usr/share/fonts/truetype/lato/Lato-BoldItalic.ttf", "/usr/share/fonts/truetype/dejavu/DejaVuSans-BoldOblique.ttf", "/usr/share/fonts/truetype/liberation/LiberationSans-BoldItalic.ttf", @"C:\Windows\Fonts\arialbi.ttf"],
     };
 
     public string DefaultFontName => Family;
@@ -113,7 +116,7 @@ internal sealed class FontResolver : IFontResolver
         }
 
         var path = Candidates[faceName].Concat(Candidates["regular"]).FirstOrDefault(File.Exists)
-            ?? throw new FileNotFoundException("No font was found to draw the PDF with (install fonts-dejavu-core).");
+            ?? throw new FileNotFoundException("No font was found to draw the PDF with (install fonts-lato or fonts-dejavu-core).");
         return File.ReadAllBytes(path);
     }
 }

@@ -69,6 +69,8 @@ public sealed class FileTests
         Assert.Contains("#1042", text);
         Assert.Contains("Acme Widgets", text);
         Assert.Contains("USD 1,260.00", text);
+        // An amount of 1,000 or more fits its column on one line.
+        Assert.DoesNotContain("USD\n", text);
         Assert.Contains("Page 1 of 1", text);
     }
 
