@@ -32,6 +32,7 @@ public sealed partial class CsvImportViewModel : ViewModelBase
     private readonly CurrencyFormatter _currency;
     private readonly IClock _clock;
     private byte[] _fileBytes = [];
+    private int _skippedCount;
 
     public CsvImportViewModel(
         ICsvBankStatementReader reader,
@@ -88,7 +89,7 @@ public sealed partial class CsvImportViewModel : ViewModelBase
         get
         {
             var summary = $"{ParsedCount} transactions ready to import.";
-            return Problems.Count > 0 ? $"{summary} {Problems.Count} rows could not be read and will be skipped." : summary;
+            return _skippedCount > 0 ? $"{summary} {_skippedCount} rows could not be read and will be skipped." : summary;
         }
     }
 
@@ -145,8 +146,9 @@ public sealed partial class CsvImportViewModel : ViewModelBase
         }
 
         Problems.Clear();
-        // Problems.Count, and the summary built from it, never exceeds PreviewLimit: 120
-        // unreadable rows are reported as 50.
+        // Problems.Count never exceeds PreviewLimit, while the summary counts every unreadable
+        // row: 120 of them list 50 and are reported as 120.
+        _skippedCount = result.Problems.Count;
         foreach (var problem in result.Problems.Take(PreviewLimit))
         {
             Problems.Add(problem);

@@ -45,16 +45,16 @@ public sealed partial class InvoiceEditorViewModel : ViewModelBase
             // First throws if the stored recurrence matches none of RecurrenceOption.All, so every
             // saved value must have an option.
             Recurrence = RecurrenceOption.All.First(option => option.Value == editing.Recurrence);
+            // Must come before TaxRateText: selecting a client fills a blank rate from the state,
+            // and setting the stored rate afterwards puts back the invoice's own rate, a zero one
+            // included. A client missing from the list leaves this null, and CanSave stays false
+            // until one is picked.
+            SelectedClient = Clients.FirstOrDefault(client => client.Id == editing.ClientId);
             // A zero rate is shown as a blank box rather than "0", using the same "0.###" format
             // as the state suggestion, so 8.250 shows as 8.25.
             TaxRateText = editing.TaxRatePercent == 0
                 ? string.Empty
                 : editing.TaxRatePercent.ToString("0.###", UsFormats.Culture);
-            // Must come after TaxRateText: selecting a client fills a blank rate from the state,
-            // and setting the stored rate first keeps a non-zero rate from being replaced. A
-            // client missing from the list leaves this null, and CanSave stays false until one is
-            // picked.
-            SelectedClient = Clients.FirstOrDefault(client => client.Id == editing.ClientId);
             // Ordering by Id keeps the rows in a stable order between openings.
             foreach (var item in editing.LineItems.OrderBy(item => item.Id))
             {

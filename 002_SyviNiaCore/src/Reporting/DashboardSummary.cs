@@ -47,7 +47,7 @@ public sealed record DashboardSummary
     /// <summary>The year's largest expense categories, largest first.</summary>
     public required IReadOnlyList<CategoryTotal> TopExpenses { get; init; }
 
-    /// <summary>Transactions this year that still have no category.</summary>
+    /// <summary>Transactions this year to date that still have no category.</summary>
     public required int UncategorisedCount { get; init; }
 
     /// <summary>The next estimated-tax deadline on or after today.</summary>
@@ -113,7 +113,7 @@ public sealed record DashboardSummary
             ExpensesYearToDate = yearToDate.TotalExpenses,
             TopExpenses = [.. yearToDate.ExpensesByCategory.Take(4)],
             UncategorisedCount = transactions.Count(transaction =>
-                transaction.CategoryId is null && transaction.Date >= yearStart),
+                transaction.CategoryId is null && transaction.Date >= yearStart && transaction.Date <= today),
             NextTaxQuarter = quarter,
             NextTaxDeadline = deadline,
             DaysToTaxDeadline = deadline.DayNumber - today.DayNumber,

@@ -106,8 +106,10 @@ public sealed class CsvExporter : ITransactionExporter
         var text = cell ?? string.Empty;
 
         // Spreadsheet software will run a cell that begins with these as a formula, and a
-        // description comes from the bank's export, not from you.
-        if (text.Length > 0 && text[0] is '=' or '+' or '-' or '@')
+        // description comes from the bank's export, not from you. A plain number such as -42.10
+        // is no formula, and stays a number.
+        if (text.Length > 0 && text[0] is '=' or '+' or '-' or '@'
+            && !decimal.TryParse(text, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out _))
             text = "'" + text;
 
         // A cell needs quoting only when it holds a comma, a quote or a line break; other text

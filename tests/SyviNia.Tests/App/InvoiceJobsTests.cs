@@ -79,6 +79,13 @@ public sealed class InvoiceJobsTests
         await page.EditCommand.ExecuteAsync(page.Rows.Single());
         Assert.Equal(("Acme", "7.5", InvoiceRecurrence.Monthly, "$107.50"),
             (page.Editor!.SelectedClient?.Name, page.Editor.TaxRateText, page.Editor.Recurrence.Value, page.Editor.TotalDisplay));
+
+        // Saved with no tax for a client in a state with sales tax, it opens again with none.
+        page.Editor.TaxRateText = "";
+        page.Editor.SaveCommand.Execute(null);
+        await Eventually.TrueAsync(() => page.Editor is null && page.Rows.Single().Model.Total == 100m);
+        await page.EditCommand.ExecuteAsync(page.Rows.Single());
+        Assert.Equal(("", "$100.00"), (page.Editor!.TaxRateText, page.Editor.TotalDisplay));
     }
 
     [Fact]

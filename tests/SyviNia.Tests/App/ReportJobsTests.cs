@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
+using Microsoft.EntityFrameworkCore;
 using SyviNia.App.Composition;
 using SyviNia.App.Controls;
 using SyviNia.App.ViewModels.Pages;
@@ -9,6 +10,7 @@ using SyviNia.App.Views.Pages;
 using SyviNia.Core.Abstractions;
 using SyviNia.Core.Models;
 using SyviNia.Core.Services;
+using SyviNia.Data;
 using SyviNia.Tests.Data;
 
 namespace SyviNia.Tests.App;
@@ -134,6 +136,11 @@ public sealed class ReportJobsTests
         Assert.Contains("Net movement", FileTests.PdfText(reports.ExportMessage!["Saved to ".Length..]));
         await reports.ExportCsvCommand.ExecuteAsync(null);
         Assert.Contains("Net profit,,4180.00", await File.ReadAllLinesAsync(reports.ExportMessage!["Saved to ".Length..]));
+        // Dates moved without Update: the file is named for the range it holds.
+        var saved = reports.ExportMessage;
+        reports.SelectedFromDate = new DateTime(2020, 1, 1);
+        await reports.ExportCsvCommand.ExecuteAsync(null);
+        Assert.Equal(saved, reports.ExportMessage);
 
         // A new range redraws the chart the page refills.
         (reports.SelectedFromDate, reports.SelectedToDate) = (new DateTime(2026, 1, 1), new DateTime(2026, 3, 31));
@@ -177,5 +184,16 @@ public sealed class ReportJobsTests
         taxes.Year = today.Year - 1;
         await taxes.LoadAsync();
         Assert.True(taxes.Quarters.Single(quarter => quarter.Quarter == 1).IsOverdue);
+
+        // A year whose payments cannot be read says so.
+        await using (var context = await books.Get<IDbContextFactory<SyviNiaDbContext>>().CreateDbContextAsync())
+        {
+            await context.Database.ExecuteSqlRawAsync("ALTER TABLE EstimatedTaxPayments RENAME TO EstimatedTaxPaymentsAway");
+        }
+
+        Assert.Null(taxes.ErrorMessage);
+        taxes.Year = today.Year - 2;
+        await Eventually.TrueAsync(() => taxes.ErrorMessage is not null);
+        Assert.StartsWith("The tax year did not load.", taxes.ErrorMessage);
     }
 }

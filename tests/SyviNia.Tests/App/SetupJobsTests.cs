@@ -21,8 +21,11 @@ public sealed class SetupJobsTests
         await onboarding.SaveCommand.ExecuteAsync(null);
         Assert.True(main.IsOnboarding);
 
+        var raised = new List<string?>();
+        onboarding.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
         onboarding.PostalCode = "5370";
         onboarding.TaxId = "12-34";
+        Assert.Contains(nameof(onboarding.TaxIdWarning), raised);
         Assert.NotNull(onboarding.PostalCodeWarning);
         Assert.NotNull(onboarding.TaxIdWarning);
         onboarding.PostalCode = "53703";

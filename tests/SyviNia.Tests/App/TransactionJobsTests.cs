@@ -58,6 +58,17 @@ public sealed class TransactionJobsTests
         Assert.Equal("Delete \"Adobe Creative Cloud\"? This cannot be undone.", page.DeleteConfirmationText);
         await page.ConfirmDeleteCommand.ExecuteAsync(null);
         Assert.True(page.IsEmpty);
+
+        // A save the books refuse, here of an entry deleted meanwhile, is reported and keeps the form.
+        var transactions = books.Get<ITransactionService>();
+        await transactions.AddAsync(new Transaction { Date = new DateOnly(2026, 3, 9), Description = "Coffee", Amount = 4.5m, Type = EntryType.Expense });
+        await page.LoadAsync();
+        await page.EditCommand.ExecuteAsync(page.Rows[0]);
+        await transactions.DeleteAsync(page.Rows[0].Model.Id);
+        page.Editor!.SaveCommand.Execute(null);
+        await Eventually.TrueAsync(() => page.ErrorMessage is not null);
+        Assert.StartsWith("The transaction could not be saved.", page.ErrorMessage);
+        Assert.NotNull(page.Editor);
     }
 
     [Fact]

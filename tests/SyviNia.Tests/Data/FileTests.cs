@@ -41,11 +41,14 @@ public sealed class FileTests
     {
         var path = Path.Combine(Path.GetTempPath(), $"syvinia-{Guid.NewGuid():N}.csv");
         await new CsvExporter().ExportAsync(
-            [new Transaction { Date = new DateOnly(2026, 1, 2), Description = "=HYPERLINK(\"x\")", Amount = 5m, Type = EntryType.Income }], path);
+            [new Transaction { Date = new DateOnly(2026, 1, 2), Description = "=HYPERLINK(\"x\")", Amount = 5m, Type = EntryType.Income },
+             new Transaction { Date = new DateOnly(2026, 1, 3), Description = "-Fee", Amount = 4.5m, Type = EntryType.Expense }], path);
 
         var lines = await File.ReadAllLinesAsync(path);
         File.Delete(path);
         Assert.StartsWith("2026-01-02,\"'=HYPERLINK(\"\"x\"\")\",Uncategorised,Income,5.00", lines[1]);
+        // An expense's signed amount stays a number.
+        Assert.Equal("2026-01-03,'-Fee,Uncategorised,Expense,4.50,-4.50,Manual", lines[2]);
     }
 
     [Fact]

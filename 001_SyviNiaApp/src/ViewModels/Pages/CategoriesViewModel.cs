@@ -66,7 +66,7 @@ public sealed partial class CategoriesViewModel : PageViewModelBase
               + "with no category until you file them somewhere else.";
 
     /// <inheritdoc />
-    public override void OnNavigatedTo() => _ = LoadAsync();
+    public override void OnNavigatedTo() => _ = RunGuardedAsync(() => LoadAsync(), "Categories did not load.");
 
     /// <summary>Loads the categories and their use counts.</summary>
     public async Task LoadAsync(CancellationToken cancellationToken = default)

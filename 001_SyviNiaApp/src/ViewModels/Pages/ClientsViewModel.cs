@@ -56,7 +56,7 @@ public sealed partial class ClientsViewModel : PageViewModelBase
         : $"Delete {PendingDelete.Name}? This cannot be undone.";
 
     /// <inheritdoc />
-    public override void OnNavigatedTo() => _ = LoadAsync();
+    public override void OnNavigatedTo() => _ = RunGuardedAsync(() => LoadAsync(), "Clients did not load.");
 
     /// <summary>Loads the client list.</summary>
     public async Task LoadAsync(CancellationToken cancellationToken = default)

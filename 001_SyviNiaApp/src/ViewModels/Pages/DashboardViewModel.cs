@@ -152,9 +152,9 @@ public sealed partial class DashboardViewModel : PageViewModelBase
 
     /// <summary>
     /// The load is not awaited, so navigation does not wait for it. The page shows its previous or
-    /// empty values until the load finishes.
+    /// empty values until the load finishes, and a failure in ErrorMessage.
     /// </summary>
-    public override void OnNavigatedTo() => _ = LoadAsync();
+    public override void OnNavigatedTo() => _ = RunGuardedAsync(() => LoadAsync(), "The dashboard did not load.");
 
     /// <summary>
     /// Fetches every transaction and invoice, builds a new summary for today, then clears and

@@ -101,8 +101,9 @@ public sealed partial class InvoicesViewModel : PageViewModelBase
 
     public override void OnNavigatedTo()
     {
-        // Not awaited: navigation does not wait for the list to load.
-        _ = LoadAsync();
+        // Not awaited: navigation does not wait for the list to load. A failure is shown in
+        // ErrorMessage.
+        _ = RunGuardedAsync(() => LoadAsync(), "Invoices did not load.");
     }
 
     public async Task LoadAsync(CancellationToken cancellationToken = default)

@@ -139,8 +139,9 @@ public sealed partial class ReportsViewModel : PageViewModelBase
             To = currentMonth.AddMonths(1).AddDays(-1);
         }
 
-        // Not awaited, so Report can still be null when an export command runs.
-        _ = LoadAsync();
+        // Not awaited, so Report can still be null when an export command runs. A failure is shown
+        // in ErrorMessage.
+        _ = RunGuardedAsync(() => LoadAsync(), "The report did not load.");
     }
 
     public async Task LoadAsync(CancellationToken cancellationToken = default)
@@ -197,7 +198,8 @@ public sealed partial class ReportsViewModel : PageViewModelBase
             }
 
             _paths.EnsureCreated();
-            var fileName = $"profit-and-loss-{From.ForFileName()}-to-{To.ForFileName()}.csv";
+            // Named for the loaded report's range, which the dates may have moved away from since.
+            var fileName = $"profit-and-loss-{report.From.ForFileName()}-to-{report.To.ForFileName()}.csv";
             var destination = Path.Combine(_paths.ExportsDirectory, fileName);
             await _csv.ExportProfitAndLossAsync(report, destination, cancellationToken);
             ExportMessage = $"Saved to {destination}";
@@ -223,7 +225,7 @@ public sealed partial class ReportsViewModel : PageViewModelBase
             }
 
             _paths.EnsureCreated();
-            var fileName = $"{kind}-{From.ForFileName()}-to-{To.ForFileName()}.pdf";
+            var fileName = $"{kind}-{report.From.ForFileName()}-to-{report.To.ForFileName()}.pdf";
             var destination = Path.Combine(_paths.ExportsDirectory, fileName);
             // File.Create replaces an earlier export with the same kind and range. The stream is
             // closed before the success message appears.

@@ -152,9 +152,9 @@ public sealed partial class SettingsViewModel : PageViewModelBase
 
     /// <summary>
     /// Reloads on every visit, so unsaved edits from an earlier visit are replaced by stored
-    /// values.
+    /// values. A failure is shown in ErrorMessage.
     /// </summary>
-    public override void OnNavigatedTo() => LoadAsync();
+    public override void OnNavigatedTo() => _ = RunGuardedAsync(() => LoadAsync(), "Settings did not load.");
 
     [RelayCommand]
     private async Task SaveAsync(CancellationToken cancellationToken)
@@ -222,19 +222,26 @@ public sealed partial class SettingsViewModel : PageViewModelBase
         // Raised before any property is assigned, so that UpdateChecksAllowed, set further down,
         // is not saved during the load.
         _loadingSettings = true;
-        SmtpHost = await _settings.GetAsync("smtp.host", cancellationToken) ?? string.Empty;
-        SmtpPort = await _settings.GetAsync("smtp.port", cancellationToken) ?? "587";
-        SmtpUseSsl = await _settings.GetBoolAsync("smtp.useSsl", false, cancellationToken);
-        SmtpUsername = await _settings.GetAsync("smtp.username", cancellationToken) ?? string.Empty;
-        SmtpFromAddress = await _settings.GetAsync("smtp.fromAddress", cancellationToken) ?? string.Empty;
-        SmtpFromName = await _settings.GetAsync("smtp.fromName", cancellationToken) ?? string.Empty;
+        try
+        {
+            SmtpHost = await _settings.GetAsync("smtp.host", cancellationToken) ?? string.Empty;
+            SmtpPort = await _settings.GetAsync("smtp.port", cancellationToken) ?? "587";
+            SmtpUseSsl = await _settings.GetBoolAsync("smtp.useSsl", false, cancellationToken);
+            SmtpUsername = await _settings.GetAsync("smtp.username", cancellationToken) ?? string.Empty;
+            SmtpFromAddress = await _settings.GetAsync("smtp.fromAddress", cancellationToken) ?? string.Empty;
+            SmtpFromName = await _settings.GetAsync("smtp.fromName", cancellationToken) ?? string.Empty;
 
-        var password = await _settings.GetAsync("smtp.password", cancellationToken);
-        // Only the presence of a stored secret is checked. The value is never decrypted here.
-        HasStoredSmtpPassword = !string.IsNullOrEmpty(password);
-        CanCheckForUpdates = _updates.IsAvailable;
-        UpdateChecksAllowed = await _settings.GetBoolAsync("updates.allowed", false, cancellationToken);
-        _loadingSettings = false;
+            var password = await _settings.GetAsync("smtp.password", cancellationToken);
+            // Only the presence of a stored secret is checked. The value is never decrypted here.
+            HasStoredSmtpPassword = !string.IsNullOrEmpty(password);
+            CanCheckForUpdates = _updates.IsAvailable;
+            UpdateChecksAllowed = await _settings.GetBoolAsync("updates.allowed", false, cancellationToken);
+        }
+        finally
+        {
+            // Also after a failed read, so later toggles are saved again.
+            _loadingSettings = false;
+        }
 
         // the stored password is never read back into the box.
         SmtpPassword = string.Empty;

@@ -162,7 +162,7 @@ public sealed partial class TaxesViewModel(
             this.Year = this.clock.Today.Year;
         }
 
-        _ = this.LoadAsync();
+        _ = this.RunGuardedAsync(() => this.LoadAsync(), "The tax year did not load.");
     }
 
     /// <summary>Reloads the year from the services.</summary>
@@ -337,9 +337,10 @@ public sealed partial class TaxesViewModel(
 
     /// <summary>
     /// Setting Year, including the defaulting in OnNavigatedTo and LoadAsync, starts a fresh load
-    /// that is not awaited, so each change of year reloads every section.
+    /// that is not awaited, so each change of year reloads every section; a failure is shown in
+    /// ErrorMessage.
     /// </summary>
-    partial void OnYearChanged(int value) => _ = this.LoadAsync();
+    partial void OnYearChanged(int value) => _ = this.RunGuardedAsync(() => this.LoadAsync(), "The tax year did not load.");
 
     /// <summary>
     /// The estimate and the remaining amount follow the rate as it is typed. For example, a rate of

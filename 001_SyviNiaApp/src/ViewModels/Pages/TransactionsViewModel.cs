@@ -178,8 +178,9 @@ public sealed partial class TransactionsViewModel(
     public override void OnNavigatedTo()
     {
         // Fire-and-forget is acceptable for a data-loading refresh triggered by
-        // navigation; the UI guards against partial state with IsLoading.
-        _ = LoadAsync();
+        // navigation; the UI guards against partial state with IsLoading, and a failure is shown
+        // in ErrorMessage.
+        _ = RunGuardedAsync(() => LoadAsync(), "Transactions did not load.");
     }
 
     public async Task LoadAsync(CancellationToken cancellationToken = default)
@@ -426,7 +427,8 @@ public sealed partial class TransactionsViewModel(
 
         // The editor gets a fresh category list and today's date each time it opens.
         var editor = new TransactionEditorViewModel(await _categories.GetAllAsync(cancellationToken), _clock.Today, editing);
-        editor.Saved += async (_, transaction) =>
+        // A failed save is reported in ErrorMessage and leaves the editor open.
+        editor.Saved += (_, transaction) => _ = RunGuardedAsync(async () =>
         {
             // An Id of 0 marks a transaction not yet stored, so it is added. Any other Id is an
             // update.
@@ -442,7 +444,7 @@ public sealed partial class TransactionsViewModel(
             Editor = null;
             // Reloads so the list, the totals and the category options reflect the saved change.
             await LoadAsync();
-        };
+        }, "The transaction could not be saved.");
         editor.Cancelled += (_, _) => Editor = null;
 
         return editor;
