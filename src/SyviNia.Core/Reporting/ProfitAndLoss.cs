@@ -91,17 +91,16 @@ public sealed record ProfitAndLoss
     private static IReadOnlyList<CategoryTotal> GroupByCategory(
         IEnumerable<Transaction> transactions)
     {
-        var totals = new List<CategoryTotal>();
         // Transactions with no category are pooled under one Uncategorised line. Equal amounts are
         // ordered by name using the current culture, so the order stays fixed from run to run on
         // the same machine.
-        totals.AddRange(transactions
+        return transactions
             .GroupBy(t => t.Category?.Name ?? "Uncategorised")
             .Select(group => new CategoryTotal(group.Key, group.Sum(t => t.Amount)))
             .OrderByDescending(total => total.Amount)
-            .ThenBy(total => total.CategoryName, StringComparer.CurrentCulture));
-
-        return totals.AsReadOnly();
+            .ThenBy(total => total.CategoryName, StringComparer.CurrentCulture)
+            .ToList()
+            .AsReadOnly();
     }
 
     private static IReadOnlyList<MonthlyTotal> MonthlyTotals(
