@@ -170,7 +170,7 @@ public sealed class CsvBankStatementReader : ICsvBankStatementReader
         if (!string.IsNullOrWhiteSpace(explicitFormat))
         {
             return DateOnly.TryParseExact(raw, explicitFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out date)
-                || (DateTime.TryParseExact(raw, explicitFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out var withTime) && Convert(withTime, out date));
+                || (DateTime.TryParseExact(raw, explicitFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out var withTime) && ToDateOnly(withTime, out date));
         }
 
         // The first format that matches wins, so the order of DateFormats decides how an ambiguous
@@ -178,16 +178,16 @@ public sealed class CsvBankStatementReader : ICsvBankStatementReader
         foreach (var format in DateFormats)
         {
             if (DateTime.TryParseExact(raw, format, CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsed))
-                return Convert(parsed, out date);
+                return ToDateOnly(parsed, out date);
         }
 
         // The last resort is a loose parse in the US culture, which reads an ambiguous day and
         // month in month-first order.
-        return DateTime.TryParse(raw, UsFormats.Culture, DateTimeStyles.None, out var loose) && Convert(loose, out date);
+        return DateTime.TryParse(raw, UsFormats.Culture, DateTimeStyles.None, out var loose) && ToDateOnly(loose, out date);
     }
 
     // Keeps the calendar date and drops any time of day.
-    internal static bool Convert(DateTime value, out DateOnly result)
+    internal static bool ToDateOnly(DateTime value, out DateOnly result)
     {
         result = DateOnly.FromDateTime(value);
         return true;

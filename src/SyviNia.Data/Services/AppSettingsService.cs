@@ -2,7 +2,6 @@ using System.Globalization;
 using SyviNia.Core.Abstractions;
 using SyviNia.Core.Models;
 using SyviNia.Core.Services;
-using SyviNia.Data;
 using Microsoft.EntityFrameworkCore;
 
 namespace SyviNia.Data.Services;

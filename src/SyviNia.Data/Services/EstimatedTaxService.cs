@@ -1,6 +1,5 @@
 using SyviNia.Core.Models;
 using SyviNia.Core.Services;
-using SyviNia.Data;
 using Microsoft.EntityFrameworkCore;
 
 namespace SyviNia.Data.Services;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using SyviNia.Core.Models;
 using SyviNia.Core.Services;
 using Microsoft.EntityFrameworkCore;
@@ -10,7 +11,7 @@ namespace SyviNia.Data.Services;
 /// </summary>
 public sealed class InvoiceService : IInvoiceService
 {
-    private readonly IDbContextFactory<SyviNiaDbContext> contextFactory;
+    private readonly IDbContextFactory<SyviNiaDbContext> _contextFactory;
 
     // The number the very first invoice gets when there's nothing to count from.
     private const int FirstInvoiceNumber = 1001;
@@ -20,13 +21,13 @@ public sealed class InvoiceService : IInvoiceService
 
     public InvoiceService(IDbContextFactory<SyviNiaDbContext> contextFactory)
     {
-        this.contextFactory = contextFactory;
+        _contextFactory = contextFactory;
     }
 
     /// <inheritdoc />
     public async Task<IReadOnlyList<Invoice>> GetAllAsync(CancellationToken cancellationToken = default)
     {
-        await using SyviNiaDbContext context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        await using SyviNiaDbContext context = await _contextFactory.CreateDbContextAsync(cancellationToken);
         // Newest issue date first. Id breaks ties so invoices issued on the same day keep a stable
         // order.
         return await context.Invoices
@@ -42,7 +43,7 @@ public sealed class InvoiceService : IInvoiceService
     /// <inheritdoc />
     public async Task<Invoice?> GetAsync(int id, CancellationToken cancellationToken = default)
     {
-        await using SyviNiaDbContext context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        await using SyviNiaDbContext context = await _contextFactory.CreateDbContextAsync(cancellationToken);
         return await context.Invoices
             .AsNoTracking()
             .Include(i => i.Client)
@@ -54,7 +55,7 @@ public sealed class InvoiceService : IInvoiceService
     /// <inheritdoc />
     public async Task<Invoice> AddAsync(Invoice invoice, CancellationToken cancellationToken = default)
     {
-        await using SyviNiaDbContext context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        await using SyviNiaDbContext context = await _contextFactory.CreateDbContextAsync(cancellationToken);
         // Totals are derived here, so whatever the caller set in Amount, Subtotal or Total is
         // overwritten.
         RecalculateTotals(invoice);
@@ -66,7 +67,7 @@ public sealed class InvoiceService : IInvoiceService
     /// <inheritdoc />
     public async Task<Invoice> UpdateAsync(Invoice invoice, CancellationToken cancellationToken = default)
     {
-        await using SyviNiaDbContext context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        await using SyviNiaDbContext context = await _contextFactory.CreateDbContextAsync(cancellationToken);
         // Recalculated on the caller's object before copying, so the values copied across are the
         // derived ones.
         RecalculateTotals(invoice);
@@ -143,7 +144,7 @@ public sealed class InvoiceService : IInvoiceService
     /// <inheritdoc />
     public async Task DeleteAsync(int id, CancellationToken cancellationToken = default)
     {
-        await using SyviNiaDbContext context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        await using SyviNiaDbContext context = await _contextFactory.CreateDbContextAsync(cancellationToken);
         // A missing id is silently ignored, so deleting twice does not throw.
         Invoice? invoice = await context.Invoices.FirstOrDefaultAsync(i => i.Id == id, cancellationToken);
         if (invoice is not null)
@@ -156,7 +157,7 @@ public sealed class InvoiceService : IInvoiceService
     /// <inheritdoc />
     public async Task<string> GetNextNumberAsync(CancellationToken cancellationToken = default)
     {
-        await using SyviNiaDbContext context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        await using SyviNiaDbContext context = await _contextFactory.CreateDbContextAsync(cancellationToken);
 
         // Pull the raw numbers and look at them in memory.
         List<string> numbers = await context.Invoices.AsNoTracking().Select(i => i.Number).ToListAsync(cancellationToken);
@@ -165,7 +166,7 @@ public sealed class InvoiceService : IInvoiceService
         // failing. If none parse, the fallback of FirstInvoiceNumber - 1 makes the result exactly
         // FirstInvoiceNumber.
         int highest = numbers
-            .Select(number => (int?)(int.TryParse(number, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out int parsed) ? parsed : null))
+            .Select(number => (int?)(int.TryParse(number, NumberStyles.Integer, CultureInfo.InvariantCulture, out int parsed) ? parsed : null))
             .Where(value => value is not null)
             .Select(value => value!.Value)
             .DefaultIfEmpty(FirstInvoiceNumber - 1)
@@ -174,13 +175,13 @@ public sealed class InvoiceService : IInvoiceService
         // Floors the result at FirstInvoiceNumber, so stored numbers like "5" or "12" still yield
         // 1001. Stored numbers 1001 and 1042 yield "1043". A highest value of int.MaxValue would
         // overflow here.
-        return Math.Max(highest + 1, FirstInvoiceNumber).ToString(System.Globalization.CultureInfo.InvariantCulture);
+        return Math.Max(highest + 1, FirstInvoiceNumber).ToString(CultureInfo.InvariantCulture);
     }
 
     /// <inheritdoc />
     public async Task<Invoice> MarkAsSentAsync(int id, CancellationToken cancellationToken = default)
     {
-        await using SyviNiaDbContext context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        await using SyviNiaDbContext context = await _contextFactory.CreateDbContextAsync(cancellationToken);
         Invoice? invoice = await context.Invoices.Include(i => i.Client).FirstOrDefaultAsync(i => i.Id == id, cancellationToken);
         if (invoice is null)
         {
@@ -201,7 +202,7 @@ public sealed class InvoiceService : IInvoiceService
     /// <inheritdoc />
     public async Task<Invoice> MarkAsPaidAsync(int id, DateOnly paidOn, CancellationToken cancellationToken = default)
     {
-        await using SyviNiaDbContext context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        await using SyviNiaDbContext context = await _contextFactory.CreateDbContextAsync(cancellationToken);
         Invoice? invoice = await context.Invoices.Include(i => i.Client).Include(i => i.Payments).FirstOrDefaultAsync(i => i.Id == id, cancellationToken);
         if (invoice is null)
         {
@@ -248,7 +249,7 @@ public sealed class InvoiceService : IInvoiceService
             throw new ArgumentOutOfRangeException(nameof(amount), "A payment has to be for something.");
         }
 
-        await using SyviNiaDbContext context = await contextFactory.CreateDbContextAsync(cancellationToken);
+        await using SyviNiaDbContext context = await _contextFactory.CreateDbContextAsync(cancellationToken);
         Invoice? invoice = await context.Invoices
             .Include(i => i.Client)
             .Include(i => i.Payments)
