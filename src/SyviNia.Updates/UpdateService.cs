@@ -1,12 +1,12 @@
-using System.Net.Http;
-using System.Runtime.CompilerServices;
+using System.Globalization;
+using System.Reflection;
 using System.Security.Cryptography;
 using SyviNia.Core.Abstractions;
 
 namespace SyviNia.Updates;
 
 /// <summary>
-/// The seller's service robot. It checks the release feed for a newer version, downloads
+/// The seller's update service. It checks the release feed for a newer version, downloads
 /// the installer into the data store, and refuses to keep anything that fails verification.
 /// </summary>
 public sealed class UpdateService : IUpdateService, IDisposable
@@ -158,13 +158,13 @@ public sealed class UpdateService : IUpdateService, IDisposable
     }
 
     /// <summary>The shell's assembly version, for handing to the service.</summary>
-    public static string CurrentVersion(System.Reflection.Assembly assembly)
+    public static string CurrentVersion(Assembly assembly)
     {
         var version = assembly.GetName().Version;
         // A missing version yields "0.0.0", so any parseable feed version counts as newer.
         return version is null
             ? "0.0.0"
-            : string.Create(System.Globalization.CultureInfo.InvariantCulture,
+            : string.Create(CultureInfo.InvariantCulture,
                 $"{version.Major}.{version.Minor}.{version.Build}");
     }
 
