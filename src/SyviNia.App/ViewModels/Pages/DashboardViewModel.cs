@@ -16,10 +16,10 @@ namespace SyviNia.App.ViewModels.Pages;
 /// </summary>
 public sealed partial class DashboardViewModel : PageViewModelBase
 {
-    private readonly ITransactionService transactions;
-    private readonly IInvoiceService invoices;
-    private readonly CurrencyFormatter currency;
-    private readonly IClock clock;
+    private readonly ITransactionService _transactions;
+    private readonly IInvoiceService _invoices;
+    private readonly CurrencyFormatter _currency;
+    private readonly IClock _clock;
 
     [ObservableProperty] private bool hasData;
 
@@ -29,15 +29,15 @@ public sealed partial class DashboardViewModel : PageViewModelBase
         CurrencyFormatter currency,
         IClock clock)
     {
-        this.transactions = transactions;
-        this.invoices = invoices;
-        this.currency = currency;
-        this.clock = clock;
+        _transactions = transactions;
+        _invoices = invoices;
+        _currency = currency;
+        _clock = clock;
     }
 
     public override string Title => "Dashboard";
 
-    public override string Subtitle => UsFormats.MonthYear(clock.Today);
+    public override string Subtitle => UsFormats.MonthYear(_clock.Today);
 
     public ObservableCollection<ChartBarViewModel> CashFlowBars { get; } = [];
 
@@ -47,20 +47,20 @@ public sealed partial class DashboardViewModel : PageViewModelBase
 
     public DashboardSummary? Summary { get; private set; }
 
-    public string IncomeDisplay => currency.Format(Summary?.IncomeThisMonth ?? 0m);
+    public string IncomeDisplay => _currency.Format(Summary?.IncomeThisMonth ?? 0m);
 
-    public string ExpensesDisplay => currency.Format(Summary?.ExpensesThisMonth ?? 0m);
+    public string ExpensesDisplay => _currency.Format(Summary?.ExpensesThisMonth ?? 0m);
 
-    public string NetDisplay => currency.Format(Summary?.NetThisMonth ?? 0m);
+    public string NetDisplay => _currency.Format(Summary?.NetThisMonth ?? 0m);
 
     /// <summary>
     /// A net of exactly zero counts as positive, as does having no summary yet.
     /// </summary>
     public bool IsNetPositive => (Summary?.NetThisMonth ?? 0m) >= 0m;
 
-    public string OutstandingDisplay => currency.Format(Summary?.Outstanding ?? 0m);
+    public string OutstandingDisplay => _currency.Format(Summary?.Outstanding ?? 0m);
 
-    public string OverdueDisplay => currency.Format(Summary?.Overdue ?? 0m);
+    public string OverdueDisplay => _currency.Format(Summary?.Overdue ?? 0m);
 
     public bool HasOverdue => (Summary?.OverdueCount ?? 0) > 0;
 
@@ -87,19 +87,19 @@ public sealed partial class DashboardViewModel : PageViewModelBase
             // Covers both a missing summary and a zero or negative amount.
             return summary is null || summary.DueSoon <= 0m
                 ? "Nothing due this week"
-                : currency.Format(summary.DueSoon) + " due within a week";
+                : _currency.Format(summary.DueSoon) + " due within a week";
         }
     }
 
-    public string IncomeYearDisplay => currency.Format(Summary?.IncomeYearToDate ?? 0m);
+    public string IncomeYearDisplay => _currency.Format(Summary?.IncomeYearToDate ?? 0m);
 
-    public string ExpensesYearDisplay => currency.Format(Summary?.ExpensesYearToDate ?? 0m);
+    public string ExpensesYearDisplay => _currency.Format(Summary?.ExpensesYearToDate ?? 0m);
 
-    public string NetYearDisplay => currency.Format(Summary?.NetYearToDate ?? 0m);
+    public string NetYearDisplay => _currency.Format(Summary?.NetYearToDate ?? 0m);
 
     public bool IsYearPositive => (Summary?.NetYearToDate ?? 0m) >= 0m;
 
-    public string YearLabel => $"{clock.Today.Year} so far";
+    public string YearLabel => $"{_clock.Today.Year} so far";
 
     public bool HasUncategorised => (Summary?.UncategorisedCount ?? 0) > 0;
 
@@ -162,10 +162,10 @@ public sealed partial class DashboardViewModel : PageViewModelBase
     /// </summary>
     public async Task LoadAsync(CancellationToken cancellationToken = default)
     {
-        var allTransactions = await transactions.GetAllAsync(cancellationToken);
-        var allInvoices = await invoices.GetAllAsync(cancellationToken);
+        var allTransactions = await _transactions.GetAllAsync(cancellationToken);
+        var allInvoices = await _invoices.GetAllAsync(cancellationToken);
 
-        var summary = DashboardSummary.Calculate(allTransactions, allInvoices, clock.Today, 6);
+        var summary = DashboardSummary.Calculate(allTransactions, allInvoices, _clock.Today, 6);
         Summary = summary;
 
         CashFlowBars.Clear();
@@ -173,7 +173,7 @@ public sealed partial class DashboardViewModel : PageViewModelBase
             (
                 Label: UsFormats.MonthAbbreviated(month.Month),
                 month.Net,
-                Tooltip: $"{UsFormats.MonthYear(month.Month)}: {currency.Format(month.Net)} net"
+                Tooltip: $"{UsFormats.MonthYear(month.Month)}: {_currency.Format(month.Net)} net"
             ))))
         {
             CashFlowBars.Add(bar);
@@ -185,7 +185,7 @@ public sealed partial class DashboardViewModel : PageViewModelBase
             RecentActivity.Add(new ActivityRowViewModel(
                 entry.Title,
                 entry.Detail,
-                currency.FormatSigned(entry.Amount),
+                _currency.FormatSigned(entry.Amount),
                 entry.IsPositive));
         }
 
@@ -198,7 +198,7 @@ public sealed partial class DashboardViewModel : PageViewModelBase
         {
             TopExpenses.Add(new ExpenseShareViewModel(
                 category.CategoryName,
-                currency.Format(category.Amount),
+                _currency.Format(category.Amount),
                 biggest <= 0m ? 0 : (double)(category.Amount / biggest)));
         }
 

@@ -21,14 +21,14 @@ public sealed partial class TaxesViewModel(
     CurrencyFormatter currency,
     IClock clock) : PageViewModelBase
 {
-    private readonly ITransactionService transactions = transactions;
-    private readonly IInvoiceService invoices = invoices;
-    private readonly IEstimatedTaxService estimatedTax = estimatedTax;
-    private readonly ICompanyService companies = companies;
-    private readonly IPdfExporter pdf = pdf;
-    private readonly IAppPaths paths = paths;
-    private readonly CurrencyFormatter currency = currency;
-    private readonly IClock clock = clock;
+    private readonly ITransactionService _transactions = transactions;
+    private readonly IInvoiceService _invoices = invoices;
+    private readonly IEstimatedTaxService _estimatedTax = estimatedTax;
+    private readonly ICompanyService _companies = companies;
+    private readonly IPdfExporter _pdf = pdf;
+    private readonly IAppPaths _paths = paths;
+    private readonly CurrencyFormatter _currency = currency;
+    private readonly IClock _clock = clock;
 
     /// <summary>
     /// Serves both as the initial text of the rate box and as the fallback whenever that text does
@@ -86,25 +86,25 @@ public sealed partial class TaxesViewModel(
     public partial bool IsLoading { get; set; }
 
     /// <summary>Gross receipts for the year, e.g. "$60,000.00".</summary>
-    public string GrossReceiptsDisplay => this.currency.Format(this.Worksheet?.GrossReceipts ?? 0m);
+    public string GrossReceiptsDisplay => _currency.Format(Worksheet?.GrossReceipts ?? 0m);
 
     /// <summary>Total deductible expenses, e.g. "$10,540.00".</summary>
-    public string TotalExpensesDisplay => this.currency.Format(this.Worksheet?.TotalExpenses ?? 0m);
+    public string TotalExpensesDisplay => _currency.Format(Worksheet?.TotalExpenses ?? 0m);
 
     /// <summary>Net profit (positive) or net loss (negative), formatted.</summary>
-    public string NetProfitDisplay => this.currency.Format(this.Worksheet?.NetProfitOrLoss ?? 0m);
+    public string NetProfitDisplay => _currency.Format(Worksheet?.NetProfitOrLoss ?? 0m);
 
     /// <summary>True if the year was profitable, false only on a loss.</summary>
-    public bool IsProfitable => (this.Worksheet?.NetProfitOrLoss ?? 0m) >= 0m;
+    public bool IsProfitable => (Worksheet?.NetProfitOrLoss ?? 0m) >= 0m;
 
     /// <summary>Total sales tax collected this year, e.g. "$4,250.00".</summary>
-    public string SalesTaxTotalDisplay => this.currency.Format(this.SalesTax?.TotalCollected ?? 0m);
+    public string SalesTaxTotalDisplay => _currency.Format(SalesTax?.TotalCollected ?? 0m);
 
     /// <summary>True if any sales tax was collected this year, false when none was.</summary>
-    public bool HasSalesTax => this.SalesTaxRows.Count > 0;
+    public bool HasSalesTax => SalesTaxRows.Count > 0;
 
     /// <summary>True if the worksheet has an expense that needed a fallback line, false if everything was filed cleanly.</summary>
-    public bool HasUnassignedExpenses => this.Worksheet?.HasUnassignedExpenses ?? false;
+    public bool HasUnassignedExpenses => Worksheet?.HasUnassignedExpenses ?? false;
 
     /// <summary>The "filed under Other expenses" warning, naming the categories. Empty when clean.</summary>
     public string UnassignedExpensesText
@@ -112,24 +112,24 @@ public sealed partial class TaxesViewModel(
         get
         {
             // Worksheet is null until the first load finishes.
-            if (this.Worksheet is null || !this.Worksheet.HasUnassignedExpenses)
+            if (Worksheet is null || !Worksheet.HasUnassignedExpenses)
             {
                 return string.Empty;
             }
 
             // The category names are listed in the order the worksheet gives them.
-            var names = string.Join(", ", this.Worksheet.UnassignedExpenses.Select(total => total.CategoryName));
+            var names = string.Join(", ", Worksheet.UnassignedExpenses.Select(total => total.CategoryName));
             return $"Filed under Other expenses because their category names no Schedule C line: {names}.";
         }
     }
 
     /// <summary>The rate used, as a percentage (25 = 25%). Falls back to 25 while the text does not parse.</summary>
     public decimal SetAsideRatePercent =>
-        this.TryParseSetAsideRate(out var rate) ? rate : DefaultSetAsideRatePercent;
+        TryParseSetAsideRate(out var rate) ? rate : DefaultSetAsideRatePercent;
 
     /// <summary>Why the typed rate is being ignored in favour of 25%, or null when it could be used as typed.</summary>
     public string? SetAsideRateWarning =>
-        this.TryParseSetAsideRate(out _)
+        TryParseSetAsideRate(out _)
             ? null
             : $"Not a rate between 0 and 100 — using {DefaultSetAsideRatePercent:0.##}%.";
 
@@ -139,47 +139,47 @@ public sealed partial class TaxesViewModel(
     /// <remarks>
     /// Zero on a loss rather than negative — there is nothing to set aside.
     /// </remarks>
-    public decimal EstimatedForYear => this.Worksheet is { NetProfitOrLoss: > 0m } worksheet
-        ? decimal.Round(worksheet.NetProfitOrLoss * this.SetAsideRatePercent / 100m, 2, MidpointRounding.AwayFromZero)
+    public decimal EstimatedForYear => Worksheet is { NetProfitOrLoss: > 0m } worksheet
+        ? decimal.Round(worksheet.NetProfitOrLoss * SetAsideRatePercent / 100m, 2, MidpointRounding.AwayFromZero)
         : 0m;
 
     /// <summary>See <see cref="EstimatedForYear"/>, formatted.</summary>
-    public string EstimatedForYearDisplay => this.currency.Format(this.EstimatedForYear);
+    public string EstimatedForYearDisplay => _currency.Format(EstimatedForYear);
 
     /// <summary>The sum of what has been recorded as paid.</summary>
-    public string PaidSoFarDisplay => this.currency.Format(this.Quarters.Sum(quarter => quarter.AmountPaidValue));
+    public string PaidSoFarDisplay => _currency.Format(Quarters.Sum(quarter => quarter.AmountPaidValue));
 
     /// <summary>What is left: the estimate minus what has been paid, never negative.</summary>
-    public string StillToPayDisplay => this.currency.Format(
-        Math.Max(0m, this.EstimatedForYear - this.Quarters.Sum(quarter => quarter.AmountPaidValue)));
+    public string StillToPayDisplay => _currency.Format(
+        Math.Max(0m, EstimatedForYear - Quarters.Sum(quarter => quarter.AmountPaidValue)));
 
     /// <summary>Loads the year the first time the page is shown.</summary>
     public override void OnNavigatedTo()
     {
         // Year is 0 only until it is first set, so later visits keep the year that was picked.
-        if (this.Year == 0)
+        if (Year == 0)
         {
-            this.Year = this.clock.Today.Year;
+            Year = _clock.Today.Year;
         }
 
-        _ = this.RunGuardedAsync(() => this.LoadAsync(), "The tax year did not load.");
+        _ = RunGuardedAsync(() => LoadAsync(), "The tax year did not load.");
     }
 
     /// <summary>Reloads the year from the services.</summary>
     public async Task LoadAsync(CancellationToken cancellationToken = default)
     {
-        this.IsLoading = true;
+        IsLoading = true;
 
         try
         {
             // Covers a direct call, such as Refresh, before the page was ever shown; the
             // assignment also raises OnYearChanged, which starts its own load.
-            if (this.Year == 0)
+            if (Year == 0)
             {
-                this.Year = this.clock.Today.Year;
+                Year = _clock.Today.Year;
             }
 
-            var all = await this.transactions.GetAllAsync(cancellationToken);
+            var all = await _transactions.GetAllAsync(cancellationToken);
 
             // The union of years present in the ledger and the current year, so the
             // picker always offers the current year even before anything is recorded in it.
@@ -187,117 +187,117 @@ public sealed partial class TaxesViewModel(
             // The current year is appended so the list is never empty, even for an empty ledger.
             // Distinct removes repeats, and the descending order puts the newest year first.
             years.AddRange(all.Select(transaction => transaction.Date.Year)
-                .Append(this.clock.Today.Year)
+                .Append(_clock.Today.Year)
                 .Distinct()
                 .OrderByDescending(year => year));
 
-            this.AvailableYears = [.. years];
+            AvailableYears = [.. years];
 
-            this.Worksheet = ScheduleCWorksheet.Calculate(all, this.Year);
+            Worksheet = ScheduleCWorksheet.Calculate(all, Year);
             // Cleared before refilling so rows from the previously shown year do not linger.
-            this.ScheduleCRows.Clear();
-            foreach (var line in this.Worksheet.ExpenseLines)
+            ScheduleCRows.Clear();
+            foreach (var line in Worksheet.ExpenseLines)
             {
-                this.ScheduleCRows.Add(new ScheduleCRowViewModel(line.Number, line.Label, this.currency.Format(line.Amount)));
+                ScheduleCRows.Add(new ScheduleCRowViewModel(line.Number, line.Label, _currency.Format(line.Amount)));
             }
 
-            IReadOnlyList<Invoice> allInvoices = await this.invoices.GetAllAsync(cancellationToken);
+            IReadOnlyList<Invoice> allInvoices = await _invoices.GetAllAsync(cancellationToken);
             // Both bounds cover the whole calendar year, from the first to the last day.
-            this.SalesTax = SalesTaxReport.Calculate(allInvoices, new DateOnly(this.Year, 1, 1), new DateOnly(this.Year, 12, 31));
-            this.SalesTaxRows.Clear();
-            foreach (var line in this.SalesTax.ByState)
+            SalesTax = SalesTaxReport.Calculate(allInvoices, new DateOnly(Year, 1, 1), new DateOnly(Year, 12, 31));
+            SalesTaxRows.Clear();
+            foreach (var line in SalesTax.ByState)
             {
-                this.SalesTaxRows.Add(new StateSalesTaxRowViewModel(
+                SalesTaxRows.Add(new StateSalesTaxRowViewModel(
                     line.StateCode,
                     line.StateName,
-                    this.currency.Format(line.TaxableAmount),
-                    this.currency.Format(line.TaxCharged),
+                    _currency.Format(line.TaxableAmount),
+                    _currency.Format(line.TaxCharged),
                     line.InvoiceCount));
             }
 
-            var payments = await this.estimatedTax.GetYearAsync(this.Year, cancellationToken);
-            this.Quarters.Clear();
+            var payments = await _estimatedTax.GetYearAsync(Year, cancellationToken);
+            Quarters.Clear();
             foreach (var payment in payments)
             {
-                this.Quarters.Add(new QuarterRowViewModel(payment, this.clock.Today, this.currency));
+                Quarters.Add(new QuarterRowViewModel(payment, _clock.Today, _currency));
             }
 
             // A reload drops the "Saved to" note, so it is never shown against a different year or
             // after a payment change.
-            this.ExportMessage = null;
+            ExportMessage = null;
             // Raised only after Worksheet, SalesTax and all three collections are refilled,
             // because the derived properties read them; raising earlier would show a mix of the
             // old and new year.
-            this.RaiseTotals();
+            RaiseTotals();
         }
         finally
         {
             // Runs even when a service throws or the load is cancelled, so the loading state
             // cannot stay on.
-            this.IsLoading = false;
+            IsLoading = false;
         }
     }
 
     /// <summary>Re-reads the year from the services.</summary>
     [RelayCommand]
-    private Task RefreshAsync(CancellationToken cancellationToken) => this.LoadAsync(cancellationToken);
+    private Task RefreshAsync(CancellationToken cancellationToken) => LoadAsync(cancellationToken);
 
     /// <summary>
     /// Records what was paid on a quarter, then reloads the year.
     /// </summary>
     [RelayCommand]
-    private Task RecordPaymentAsync(QuarterRowViewModel row) => this.RunGuardedAsync(async () =>
+    private Task RecordPaymentAsync(QuarterRowViewModel row) => RunGuardedAsync(async () =>
     {
         // Zero and negative amounts are refused, as well as text that does not parse.
         if (!TransactionEditorViewModel.TryParseAmount(row.AmountText, out var amount) || amount <= 0m)
         {
-            this.ErrorMessage = $"Enter what you actually sent for {row.Label} before marking it paid.";
+            ErrorMessage = $"Enter what you actually sent for {row.Label} before marking it paid.";
             return;
         }
 
-        await this.estimatedTax.RecordPaymentAsync(this.Year, row.Quarter, amount, this.clock.Today, null);
+        await _estimatedTax.RecordPaymentAsync(Year, row.Quarter, amount, _clock.Today, null);
         // Reloading rebuilds the quarter rows and totals from what the service now holds.
-        await this.LoadAsync();
+        await LoadAsync();
     }, "The payment could not be recorded.");
 
     /// <summary>
     /// Clears a recorded payment, then reloads the year.
     /// </summary>
     [RelayCommand]
-    private Task ClearPaymentAsync(QuarterRowViewModel row) => this.RunGuardedAsync(async () =>
+    private Task ClearPaymentAsync(QuarterRowViewModel row) => RunGuardedAsync(async () =>
     {
-        await this.estimatedTax.ClearPaymentAsync(this.Year, row.Quarter);
-        await this.LoadAsync();
+        await _estimatedTax.ClearPaymentAsync(Year, row.Quarter);
+        await LoadAsync();
     }, "The payment could not be cleared.");
 
     [RelayCommand]
-    private Task ExportScheduleCAsync(CancellationToken cancellationToken) => this.RunGuardedAsync(async () =>
+    private Task ExportScheduleCAsync(CancellationToken cancellationToken) => RunGuardedAsync(async () =>
     {
         // Cleared first so a failed export does not leave an earlier path on screen.
-        this.ExportMessage = null;
+        ExportMessage = null;
 
-        if (this.Worksheet is null)
+        if (Worksheet is null)
         {
-            this.ErrorMessage = "The worksheet is still loading. Try again in a moment.";
+            ErrorMessage = "The worksheet is still loading. Try again in a moment.";
             return;
         }
 
-        var company = await this.companies.GetAsync(cancellationToken);
+        var company = await _companies.GetAsync(cancellationToken);
         if (company is null)
         {
-            this.ErrorMessage = "Add your company profile in Settings before exporting.";
+            ErrorMessage = "Add your company profile in Settings before exporting.";
             return;
         }
 
         // File.Create does not create missing folders, so the exports folder must exist first.
-        this.paths.EnsureCreated();
+        _paths.EnsureCreated();
         // There is one file per year, and File.Create overwrites an earlier export of the same
         // year.
-        var destination = Path.Combine(this.paths.ExportsDirectory, $"schedule-c-worksheet-{this.Year.ToString(UsFormats.Culture)}.pdf");
+        var destination = Path.Combine(_paths.ExportsDirectory, $"schedule-c-worksheet-{Year.ToString(UsFormats.Culture)}.pdf");
         await using var stream = File.Create(destination);
-        this.pdf.WriteScheduleC(this.Worksheet, company, stream);
+        _pdf.WriteScheduleC(Worksheet, company, stream);
         // Reached only after the write returns; the stream is disposed when the lambda ends.
-        this.ExportMessage = $"Saved to {destination}";
+        ExportMessage = $"Saved to {destination}";
     }, "The worksheet could not be exported.");
 
     /// <summary>
@@ -310,29 +310,29 @@ public sealed partial class TaxesViewModel(
     /// alone, so correcting it back into range brings the estimate back.
     /// </remarks>
     private bool TryParseSetAsideRate(out decimal rate) =>
-        TransactionEditorViewModel.TryParseAmount(this.SetAsideRateText, out rate) && rate is >= 0m and <= 100m;
+        TransactionEditorViewModel.TryParseAmount(SetAsideRateText, out rate) && rate is >= 0m and <= 100m;
 
     /// <summary>
     /// Raises every year-derived property, so one load updates them all together.
     /// </summary>
     private void RaiseTotals()
     {
-        this.OnPropertyChanged(nameof(this.GrossReceiptsDisplay));
-        this.OnPropertyChanged(nameof(this.TotalExpensesDisplay));
-        this.OnPropertyChanged(nameof(this.NetProfitDisplay));
-        this.OnPropertyChanged(nameof(this.IsProfitable));
-        this.OnPropertyChanged(nameof(this.SalesTaxTotalDisplay));
+        OnPropertyChanged(nameof(GrossReceiptsDisplay));
+        OnPropertyChanged(nameof(TotalExpensesDisplay));
+        OnPropertyChanged(nameof(NetProfitDisplay));
+        OnPropertyChanged(nameof(IsProfitable));
+        OnPropertyChanged(nameof(SalesTaxTotalDisplay));
         // HasSalesTax counts SalesTaxRows, so it is only correct once the rows have been rebuilt.
-        this.OnPropertyChanged(nameof(this.HasSalesTax));
-        this.OnPropertyChanged(nameof(this.HasUnassignedExpenses));
-        this.OnPropertyChanged(nameof(this.UnassignedExpensesText));
-        this.OnPropertyChanged(nameof(this.EstimatedForYear));
-        this.OnPropertyChanged(nameof(this.EstimatedForYearDisplay));
-        this.OnPropertyChanged(nameof(this.PaidSoFarDisplay));
-        this.OnPropertyChanged(nameof(this.StillToPayDisplay));
+        OnPropertyChanged(nameof(HasSalesTax));
+        OnPropertyChanged(nameof(HasUnassignedExpenses));
+        OnPropertyChanged(nameof(UnassignedExpensesText));
+        OnPropertyChanged(nameof(EstimatedForYear));
+        OnPropertyChanged(nameof(EstimatedForYearDisplay));
+        OnPropertyChanged(nameof(PaidSoFarDisplay));
+        OnPropertyChanged(nameof(StillToPayDisplay));
         // AvailableYears has a plain private setter with no notification of its own, so this is
         // the only place the picker learns the list changed.
-        this.OnPropertyChanged(nameof(this.AvailableYears));
+        OnPropertyChanged(nameof(AvailableYears));
     }
 
     /// <summary>
@@ -340,11 +340,11 @@ public sealed partial class TaxesViewModel(
     /// that is not awaited, so each change of year reloads every section; a failure is shown in
     /// ErrorMessage.
     /// </summary>
-    partial void OnYearChanged(int value) => _ = this.RunGuardedAsync(() => this.LoadAsync(), "The tax year did not load.");
+    partial void OnYearChanged(int value) => _ = RunGuardedAsync(() => LoadAsync(), "The tax year did not load.");
 
     /// <summary>
     /// The estimate and the remaining amount follow the rate as it is typed. For example, a rate of
     /// 25 on a profit of 100.10 gives 25.025, which rounds away from zero to 25.03.
     /// </summary>
-    partial void OnSetAsideRateTextChanged(string value) => this.RaiseTotals();
+    partial void OnSetAsideRateTextChanged(string value) => RaiseTotals();
 }
