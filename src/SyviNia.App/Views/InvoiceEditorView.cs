@@ -18,10 +18,10 @@ public partial class InvoiceEditorView : UserControl
 {
     public InvoiceEditorView()
     {
-        Content = InvoicesViewLayout.BuildView(XamlServices.Root);
+        Content = EditorForm.Build(XamlServices.Root);
     }
 
-    private partial class InvoicesViewLayout
+    private static class EditorForm
     {
         /// <summary>
         /// Builds the whole invoice form in code and returns the root panel typed as object. Every
@@ -29,7 +29,7 @@ public partial class InvoiceEditorView : UserControl
         /// view-model property without updating its path leaves the field silently blank rather
         /// than failing to compile.
         /// </summary>
-        public static object BuildView(IServiceProvider serviceProvider)
+        public static object Build(IServiceProvider serviceProvider)
         {
             var root = new StackPanel { Spacing = 16.0 };
 
@@ -221,7 +221,7 @@ public partial class InvoiceEditorView : UserControl
             // row picks up its InvoiceLineItemViewModel through the DataContext the ItemsControl
             // assigns.
             lineItems.ItemTemplate = new FuncDataTemplate<InvoiceLineItemViewModel>(
-                (_, _) => (Control)BuildLineItemTemplate(serviceProvider));
+                (_, _) => BuildLineItemTemplate(serviceProvider));
             linesPanel.Children.Add(lineItems);
 
             var addLineButton = new Button { Content = "+ Add line" };
@@ -378,7 +378,7 @@ public partial class InvoiceEditorView : UserControl
             return root;
         }
 
-        private static object BuildLineItemTemplate(IServiceProvider serviceProvider)
+        private static Control BuildLineItemTemplate(IServiceProvider serviceProvider)
         {
             // Odd columns are fixed 12-pixel gaps, so controls go only in even columns 0 to 8, and
             // the description takes whatever width is left.

@@ -19,16 +19,16 @@ public partial class PaymentEntryView : UserControl
 {
     public PaymentEntryView()
     {
-        Content = InvoicesViewLayout.BuildContent(XamlServices.Root);
+        Content = PaymentForm.Build(XamlServices.Root);
     }
 
-    private partial class InvoicesViewLayout
+    private static class PaymentForm
     {
         /// <summary>
         /// Builds the payment form. Every binding resolves against the inherited DataContext. The
         /// service provider is used only to look up the danger brush.
         /// </summary>
-        public static object BuildContent(IServiceProvider serviceProvider)
+        public static object Build(IServiceProvider serviceProvider)
         {
             var root = new StackPanel { Spacing = 16 };
 

@@ -21,9 +21,9 @@ public partial class TransactionsView : UserControl
     {
         InitializeComponent();
         AddHandler(PointerWheelChangedEvent, OnPointerWheelChanged, RoutingStrategies.Bubble);
-        // The row and the editor are built in code (XamlContextFactory, XamlClosure_13).
-        TransactionRows.ItemTemplate = new FuncDataTemplate<TransactionRowViewModel>((_, _) => (Control)XamlContextFactory.BuildViewTree(XamlServices.Root));
-        EditorHost.ContentTemplate = new FuncDataTemplate<TransactionEditorViewModel>((_, _) => (Control)XamlClosure_13.Build_1(XamlServices.Root));
+        // The row and the editor are built in code (RowTemplate, EditorForm).
+        TransactionRows.ItemTemplate = new FuncDataTemplate<TransactionRowViewModel>((_, _) => RowTemplate.Build(XamlServices.Root));
+        EditorHost.ContentTemplate = new FuncDataTemplate<TransactionEditorViewModel>((_, _) => EditorForm.Build(XamlServices.Root));
     }
 
     /// <summary>
@@ -73,12 +73,12 @@ public partial class TransactionsView : UserControl
         }
     }
 
-    private class XamlContextFactory
+    private static class RowTemplate
     {
         /// <summary>
         /// Builds one transaction row. Bindings without a source resolve against the row's item.
         /// </summary>
-        public static object BuildViewTree(IServiceProvider serviceProvider)
+        public static Control Build(IServiceProvider serviceProvider)
         {
             var rowBorder = new Border
             {

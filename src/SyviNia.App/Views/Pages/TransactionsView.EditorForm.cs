@@ -10,14 +10,14 @@ namespace SyviNia.App.Views.Pages;
 
 public partial class TransactionsView : UserControl
 {
-    private partial class XamlClosure_13
+    private static class EditorForm
     {
         /// <summary>
         /// Builds the form from the top down: title, date and description row, type, category and
         /// amount row, then the buttons. Every binding path resolves against the DataContext
         /// inherited from the host page.
         /// </summary>
-        public static object Build_1(global::System.IServiceProvider param)
+        public static Control Build(IServiceProvider serviceProvider)
         {
             var stackPanel = new StackPanel();
             stackPanel.Spacing = 16;
