@@ -16,7 +16,7 @@ namespace CompiledAvaloniaXaml;
 internal static class DeferredTemplates
 {
     /// <summary>The date picker, drawn like the text boxes beside it.</summary>
-    public static object Build_1(IServiceProvider serviceProvider) =>
+    public static object CalendarDatePickerTheme(IServiceProvider serviceProvider) =>
         new ControlTheme(typeof(CalendarDatePicker))
         {
             BasedOn = FluentTheme(typeof(CalendarDatePicker)),
@@ -30,7 +30,7 @@ internal static class DeferredTemplates
         };
 
     /// <summary>The sidebar's list: no background or border of its own.</summary>
-    public static object Build_3(IServiceProvider serviceProvider) =>
+    public static object NavListBoxTheme(IServiceProvider serviceProvider) =>
         new ControlTheme(typeof(ListBox))
         {
             BasedOn = FluentTheme(typeof(ListBox)),
@@ -42,7 +42,7 @@ internal static class DeferredTemplates
         };
 
     /// <summary>A sidebar entry: light text on the dark sidebar, a soft highlight when chosen.</summary>
-    public static object Build_6(IServiceProvider serviceProvider)
+    public static object NavListBoxItemTheme(IServiceProvider serviceProvider)
     {
         var theme = new ControlTheme(typeof(ListBoxItem))
         {

@@ -10,7 +10,7 @@ using Avalonia.Styling;
 
 namespace CompiledAvaloniaXaml;
 
-// Shared control styles of avares://SyviNia/Themes/Controls.axaml: typography
+// Shared control styles of avares://SyviNia/Styles/Controls.axaml: typography
 // classes, cards, pills and badges, table cells, inputs and action buttons.
 public partial class BrushResources
 {
@@ -42,9 +42,9 @@ public partial class BrushResources
         resources.EnsureCapacity(resources.Count + 3);
         // Keyed by the CalendarDatePicker type rather than a string. Each factory builds its value
         // on first lookup and captures serviceProvider for that later call.
-        resources.AddDeferred(typeof(CalendarDatePicker), _ => DeferredTemplates.Build_1(serviceProvider));
-        resources.AddDeferred("NavListBox", _ => DeferredTemplates.Build_3(serviceProvider));
-        resources.AddDeferred("NavListBoxItem", _ => DeferredTemplates.Build_6(serviceProvider));
+        resources.AddDeferred(typeof(CalendarDatePicker), _ => DeferredTemplates.CalendarDatePickerTheme(serviceProvider));
+        resources.AddDeferred("NavListBox", _ => DeferredTemplates.NavListBoxTheme(serviceProvider));
+        resources.AddDeferred("NavListBoxItem", _ => DeferredTemplates.NavListBoxItemTheme(serviceProvider));
 
         // ---- Typography ------------------------------------------------------
 
